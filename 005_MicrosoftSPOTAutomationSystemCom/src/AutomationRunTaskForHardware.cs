@@ -1,0 +1,54 @@
+/*
+ * Starts a hardware test pass by logging the porting kit and build being tested and then running a
+ * fixed PowerShell script. Script errors are logged and never fail the task.
+ */
+using System;
+using System.Diagnostics;
+using Microsoft.SPOT.Automation.Powershell;
+
+namespace Microsoft.SPOT.Automation.System.Common
+{
+    class AutomationRunTaskForHardware : AutomationTask
+    {
+        #region Private Fields
+        /// <summary>
+        /// One event log shared by all instances of the task.
+        /// </summary>
+        private static EventLog taskTestLog = LogFactory.GetLog("Hardware Test Task");
+        /// <summary>
+        /// Never assigned in this class, so BuildLocation always receives null parameters.
+        /// </summary>
+        private TaskParameters m_Parameters = null;
+        private HardwareTestCollection m_BuildCollection;
+        private BuildLocation m_Locations;
+        #endregion
+
+        #region AutomationTask Implementation
+
+        /// <summary>
+        /// Perform the Automation Task for Hardware Test
+        /// </summary>
+        bool AutomationTask.Execute(AutomationTaskArgs taskArgs)
+        {
+            m_BuildCollection = new HardwareTestCollection();
+            m_Locations = new BuildLocation(m_Parameters, (BuildEventArgs)taskArgs.EventArgs);
+
+            LogUtil.WriteInformation(taskTestLog, "Testing Porting Kit " + m_Locations.PortingKitName + " Porting Kits from build " + m_Locations.ParentEventArgs.BuildNumber);
+
+            string path = @"C:\PK\Scenarios\PKTest.PS1";
+            try
+            {
+                Microsoft.SPOT.Automation.Powershell.PowershellScript.Execute(path);
+            }
+            catch (Exception e)
+            {
+                LogUtil.WriteError(taskTestLog, path, e);
+            }
+
+            // Returns true even when the script threw, so callers see only whether an error was
+            // logged.
+            return true;
+        }
+        #endregion
+    }
+}
