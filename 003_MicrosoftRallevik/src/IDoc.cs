@@ -42,6 +42,11 @@ namespace Microsoft.Rallevik
 				{
 					if (arrArgSwitches[iSwitch] == args[iArg].Substring(1))
 					{
+						if (iArg + 1 >= args.Length)
+						{
+							ShowUsage();
+							return;
+						}
 						// switch match, we take the next arg to be the value
 						arrArgs[iSwitch] = args[iArg+1];
 						// Skips the value just taken so it is not read as a switch.
@@ -69,7 +74,7 @@ namespace Microsoft.Rallevik
 			urlResolver.Credentials = CredentialCache.DefaultCredentials;
 			// The settings enable document() and embedded script, and imports are resolved with
 			// the user's default credentials.
-			xslt.Load(stDocTeamRoot + "\\build\\tools\\idoc\\xslt\\idoc.xsl", settings, urlResolver);
+			xslt.Load(Path.Combine(stDocTeamRoot, "build", "tools", "idoc", "xslt", "idoc.xsl"), settings, urlResolver);
 
 			// The folder is joined directly to the file name, so "out\" gives "out\idoc.xml".
 			string stFileOut = sOutDir + "idoc.xml";

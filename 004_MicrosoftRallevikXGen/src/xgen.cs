@@ -62,6 +62,11 @@ namespace Microsoft.Rallevik.XGen
                // only the presence of a value matters later.
                if (argFlags[j] == args[i].Substring(1))
                {
+                  if (i + 1 >= args.Length)
+                  {
+                     ShowUsage();
+                     return 1;
+                  }
                   argValues[j] = args[i+1];
                   i++;
                }
@@ -140,7 +145,7 @@ namespace Microsoft.Rallevik.XGen
          if (null != sBuild)
          {
             // check buildName against build file to see if there's an xslt override (there likely will be)
-            XmlDocument xd = GetXmlDocument(g_Xna1Dir + @"\build\targets.xml");
+            XmlDocument xd = GetXmlDocument(Path.Combine(g_Xna1Dir, "build", "targets.xml"));
             // The first build element with a matching name attribute is used, and its namespace
             // and xslt children are read directly.
             string xpath = string.Format("/builds/build[@name='{0}']", sBuild);
@@ -190,10 +195,10 @@ namespace Microsoft.Rallevik.XGen
          resolver.Credentials = System.Net.CredentialCache.DefaultCredentials;
 
          // load the style sheet.
-         xslt.Load(g_Xna1Dir + @"\build\tools\xgen\xslt\xgen.xsl", xsetttings, resolver);
+         xslt.Load(Path.Combine(g_Xna1Dir, "build", "tools", "xgen", "xslt", "xgen.xsl"), xsetttings, resolver);
 
          // create the output stream
-         StreamWriter results = new StreamWriter(sOutDir + @"\xgen.xml", false, Encoding.GetEncoding("utf-8"));
+         StreamWriter results = new StreamWriter(Path.Combine(sOutDir, "xgen.xml"), false, Encoding.GetEncoding("utf-8"));
 
          // execute the transform and output the results to a file.
          xslt.Transform(sCDocXml, lst, results);
@@ -204,16 +209,16 @@ namespace Microsoft.Rallevik.XGen
          // content, and no topic files are written.
          if (null != sManifestOnly)
          {
-            StripAllText(sOutDir + @"\xgen.xml");
+            StripAllText(Path.Combine(sOutDir, "xgen.xml"));
          }
 
          if (null == sManifestOnly)
          {
-            XmlDocument document = GetXmlDocument(sOutDir + @"\xgen.xml");
+            XmlDocument document = GetXmlDocument(Path.Combine(sOutDir, "xgen.xml"));
             XmlNodeList nodeList = document.SelectNodes("/xanxs/xanx");
             if (0 == nodeList.Count)
             {
-               Console.WriteLine("ERROR: no xanx nodes found in '{0}'.", sOutDir + @"\xgen.xml");
+               Console.WriteLine("ERROR: no xanx nodes found in '{0}'.", Path.Combine(sOutDir, "xgen.xml"));
                return 1;
             }
             foreach (XmlNode node in nodeList)
@@ -287,7 +292,7 @@ namespace Microsoft.Rallevik.XGen
                reversedOverloadChunks = reversedOverloadChunks.TrimEnd('_');
                // Continuing the example, the file becomes "<out>\<dirs>\Baz_Bar_Foo.xml", or
                // "Baz_<hash>_Bar_Foo.xml" for an overload.
-               filename = sOutDir + @"\" + directoryNames + filename + '_' + hash + reversedOverloadChunks + ".xml";
+               filename = Path.Combine(sOutDir, (directoryNames + filename + '_' + hash + reversedOverloadChunks + ".xml").Replace('\\', Path.DirectorySeparatorChar));
                Console.WriteLine(filename);
 
                // create directories if they do not exist already
