@@ -56,6 +56,8 @@ namespace Microsoft.SPOT.Test.Server.DataCenterCoreLib
 		{
 			// Contact database and get properties
 			PropertyService dcpService = new PropertyService();
+			// Asks the same service that the data centre list came from.
+			if( DataCenterItemList.webServiceURL != null ) dcpService.Url = DataCenterItemList.webServiceURL;
 			DataCenterCacheObject props = dcpService.GetDataCenterProperties(ident.Environment);
 
 			environment = props.environment;

@@ -18,7 +18,7 @@ namespace Microsoft.SPOT.Test.Server.DataCenterCoreLib
     {
 
         private static DataCenterItem[] items;
-        private static string webServiceURL;
+        internal static string webServiceURL;
         public DataCenterItemList(string MSNDirectServerLibraryURL)
         {
 
