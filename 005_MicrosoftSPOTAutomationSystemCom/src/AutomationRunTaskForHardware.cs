@@ -16,7 +16,7 @@ namespace Microsoft.SPOT.Automation.System.Common
         /// </summary>
         private static EventLog taskTestLog = LogFactory.GetLog("Hardware Test Task");
         /// <summary>
-        /// Never assigned in this class, so BuildLocation always receives null parameters.
+        /// Parsed from the task's XML parameters at the start of Execute.
         /// </summary>
         private TaskParameters m_Parameters = null;
         private HardwareTestCollection m_BuildCollection;
@@ -31,6 +31,7 @@ namespace Microsoft.SPOT.Automation.System.Common
         bool AutomationTask.Execute(AutomationTaskArgs taskArgs)
         {
             m_BuildCollection = new HardwareTestCollection();
+            m_Parameters = new TaskParameters(taskArgs.TaskParameters);
             m_Locations = new BuildLocation(m_Parameters, (BuildEventArgs)taskArgs.EventArgs);
 
             LogUtil.WriteInformation(taskTestLog, "Testing Porting Kit " + m_Locations.PortingKitName + " Porting Kits from build " + m_Locations.ParentEventArgs.BuildNumber);

@@ -624,6 +624,7 @@ string Transport, string Link, Results Result, DateTime TaskStart, Number PassCo
             set
             {
                 this._LogEntry.TotalTestCases = value;
+                this._TestLogEntry.TotalTestCases = value;
             }
             get
             {

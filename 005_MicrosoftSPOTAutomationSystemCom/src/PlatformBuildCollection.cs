@@ -123,15 +123,15 @@ namespace Microsoft.SPOT.Automation.System.Common
 
             // Mail goes through the SMTP host named smtphost, using the network credentials of the
             // account running the process.
-            System.Net.Mail.SmtpClient client = new System.Net.Mail.SmtpClient("smtphost");
-            System.Net.Mail.MailMessage msg = new System.Net.Mail.MailMessage(info.From,
+            global::System.Net.Mail.SmtpClient client = new global::System.Net.Mail.SmtpClient("smtphost");
+            global::System.Net.Mail.MailMessage msg = new global::System.Net.Mail.MailMessage(info.From,
                                                                                info.To,
                                                                                subject,
                                                                                writer.GetStringBuilder().ToString());
 
             msg.IsBodyHtml = true;
 
-            client.Credentials = System.Net.CredentialCache.DefaultNetworkCredentials;
+            client.Credentials = global::System.Net.CredentialCache.DefaultNetworkCredentials;
             client.Send(msg);
         }
     }

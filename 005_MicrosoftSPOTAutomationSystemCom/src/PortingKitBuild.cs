@@ -56,11 +56,7 @@ namespace Microsoft.SPOT.Automation.System.Common
             {
                 String cabFileName = Path.GetFileName(remoteCabFile);
                 String localPortingKitMsiDirectory = Path.GetDirectoryName(m_Locations.LocalPortingKitMsiPath);
-                if (!localPortingKitMsiDirectory.EndsWith("\\"))
-                {
-                    localPortingKitMsiDirectory += "\\";
-                }
-                String localCabFile = localPortingKitMsiDirectory + cabFileName;
+                String localCabFile = Path.Combine(localPortingKitMsiDirectory, cabFileName);
                 File.Copy(remoteCabFile, localCabFile);
             }
 

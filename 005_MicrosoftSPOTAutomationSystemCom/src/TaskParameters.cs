@@ -7,6 +7,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Xml;
 using System.Text.RegularExpressions;
 
@@ -63,21 +64,21 @@ namespace Microsoft.SPOT.Automation.System.Common
                 throw new ArgumentException("Null or Empty Build Root task parameter");
             }
 
-            // Both folders get a trailing backslash so later code can append names directly.
-            if (!m_Root.EndsWith("\\"))
+            // Both folders get a trailing separator so later code can append names directly.
+            if (!m_Root.EndsWith(Path.DirectorySeparatorChar.ToString()))
             {
-                m_Root += "\\";
+                m_Root += Path.DirectorySeparatorChar;
             }
 
-            // An unset share becomes empty here and then a lone backslash after the next step.
+            // An unset share becomes empty here and then a lone separator after the next step.
             if (m_Share == null)
             {
                 m_Share = "";
             }
 
-            if (!m_Share.EndsWith("\\"))
+            if (!m_Share.EndsWith(Path.DirectorySeparatorChar.ToString()))
             {
-                m_Share += "\\";
+                m_Share += Path.DirectorySeparatorChar;
             }
 
 

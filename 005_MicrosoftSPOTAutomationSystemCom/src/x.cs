@@ -17,8 +17,8 @@ using Microsoft.SPOT.Automation.Common;
 namespace Microsoft.SPOT.Automation.System.Common
 {
     /// <summary>
-    /// Paths are plain concatenations with no separator handling, so Root and the Share parameter
-    /// must end in a backslash. For example, Root "D:\PK\" and build number "1234" give
+    /// Paths are concatenations ending in the directory separator; Root and the Share parameter
+    /// end in one too. For example, Root "D:\PK\" and build number "1234" give
     /// "D:\PK\1234\" and an install folder "D:\PK\1234\Install\".
     /// </summary>
     class BuildLocation
@@ -82,8 +82,9 @@ namespace Microsoft.SPOT.Automation.System.Common
             get
             {
                 // Builds a UNC path on this machine. With MachineName "LAB1" and Share "Drops\" it
-                // yields "\\LAB1\Drops\", and the build number is appended to that.
-                return ("\\\\" + Environment.MachineName + "\\" + this.m_Params.Share);
+                // yields "\\LAB1\Drops\", and the build number is appended to that; a rooted
+                // Share is used as it is.
+                return Path.Combine("\\\\" + Environment.MachineName, this.m_Params.Share);
             }
         }
 
@@ -91,7 +92,7 @@ namespace Microsoft.SPOT.Automation.System.Common
         {
             get
             {
-                return (this.Root + this.m_Args.BuildNumber + "\\");
+                return (this.Root + this.m_Args.BuildNumber + Path.DirectorySeparatorChar);
             }
         }
 
@@ -99,7 +100,7 @@ namespace Microsoft.SPOT.Automation.System.Common
         {
             get
             {
-                return (this.BuildNumberDirectory + "Install\\");
+                return (this.BuildNumberDirectory + "Install" + Path.DirectorySeparatorChar);
             }
         }
 
@@ -107,7 +108,7 @@ namespace Microsoft.SPOT.Automation.System.Common
         {
             get
             {
-                return (this.Share + this.m_Args.BuildNumber + "\\");
+                return (this.Share + this.m_Args.BuildNumber + Path.DirectorySeparatorChar);
             }
         }
 
@@ -128,7 +129,7 @@ namespace Microsoft.SPOT.Automation.System.Common
         {
             get
             {
-                return (this.ShareBuildNumberDirectory + "Install\\");
+                return (this.ShareBuildNumberDirectory + "Install" + Path.DirectorySeparatorChar);
             }
         }
 
@@ -136,7 +137,7 @@ namespace Microsoft.SPOT.Automation.System.Common
         {
             get
             {
-                return (this.BuildRoot + "BuildOutput\\");
+                return (this.BuildRoot + "BuildOutput" + Path.DirectorySeparatorChar);
             }
         }
 
@@ -144,7 +145,7 @@ namespace Microsoft.SPOT.Automation.System.Common
         {
             get
             {
-                return (this.ShareBuildRoot + "BuildOutput\\");
+                return (this.ShareBuildRoot + "BuildOutput" + Path.DirectorySeparatorChar);
             }
         }
 
@@ -152,7 +153,7 @@ namespace Microsoft.SPOT.Automation.System.Common
         {
             get
             {
-                return (this.BuildOutput + "\\Logs\\");
+                return (this.BuildOutput + "Logs" + Path.DirectorySeparatorChar);
             }
         }
 
@@ -160,7 +161,7 @@ namespace Microsoft.SPOT.Automation.System.Common
         {
             get
             {
-                return (this.ShareBuildOutput + "\\Logs\\");
+                return (this.ShareBuildOutput + "Logs" + Path.DirectorySeparatorChar);
             }
         }
 
@@ -172,10 +173,10 @@ namespace Microsoft.SPOT.Automation.System.Common
         public string RemotePortingKitMsiPath
         {
             get {
-                String path = this.m_Args.DropRoot + "\\" + this.m_Args.Branch + "_PortingKits\\PKProduct\\" + this.PortingKitMsiFileName;
+                String path = Path.Combine(this.m_Args.DropRoot.FullName, this.m_Args.Branch + "_PortingKits", "PKProduct", this.PortingKitMsiFileName);
                 if (!File.Exists(path))
                 {
-                    path = this.m_Args.DropRoot + "\\" + this.m_Args.Branch + "_PortingKits\\" + this.PortingKitMsiFileName;
+                    path = Path.Combine(this.m_Args.DropRoot.FullName, this.m_Args.Branch + "_PortingKits", this.PortingKitMsiFileName);
                 }
                 return path;
             }

@@ -1,0 +1,70 @@
+/*
+ * The build lab's record of builds: one BuildInfo per build, a BuildInfoCollection for a run of
+ * builds, and BuildResultsFactory, which saves a collection as an XML results file.
+ */
+using System;
+using System.IO;
+using System.Xml.Serialization;
+
+namespace Microsoft.SPOT.Automation.Build.Common
+{
+    public enum BuildResult
+    {
+        Pass,
+        Fail,
+        Timeout,
+        Errors
+    }
+
+    public enum BuildInfoCollectionStatus
+    {
+        NotComplete,
+        Complete
+    }
+
+    [Serializable]
+    public class BuildInfo
+    {
+        public String Branch { get; set; }
+        public String Flavor { get; set; }
+        public String Description { get; set; }
+        public String Cmd { get; set; }
+        public BuildResult Result { get; set; }
+        public String Log { get; set; }
+        public DateTime StartTime { get; set; }
+        public DateTime EndTime { get; set; }
+        public String Duration { get; set; } = TimeSpan.Zero.ToString();
+
+        public BuildResult ParseResult(String result)
+        {
+            return (BuildResult)Enum.Parse(typeof(BuildResult), result, true);
+        }
+    }
+
+    [Serializable]
+    public class BuildInfoCollection
+    {
+        public String Branch { get; set; }
+        public Int32 BuildNumber { get; set; }
+        public String Drop { get; set; }
+        public String Path { get; set; }
+        public BuildResult Result { get; set; }
+        public DateTime StartTime { get; set; }
+        public DateTime EndTime { get; set; }
+        public String Duration { get; set; }
+        public BuildInfoCollectionStatus Status { get; set; }
+        public BuildInfo[] Builds { get; set; }
+    }
+
+    public static class BuildResultsFactory
+    {
+        public static void SaveLog(BuildInfoCollection collection, String path)
+        {
+            Directory.CreateDirectory(global::System.IO.Path.GetDirectoryName(path));
+            using (StreamWriter writer = new StreamWriter(path))
+            {
+                new XmlSerializer(typeof(BuildInfoCollection)).Serialize(writer, collection);
+            }
+        }
+    }
+}
