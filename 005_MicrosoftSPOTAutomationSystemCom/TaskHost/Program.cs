@@ -6,6 +6,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Runtime.Remoting;
 using Microsoft.SPOT.Automation.Common;
 using Microsoft.SPOT.Automation.System.Common;
 
@@ -18,6 +19,8 @@ class Program
             Console.Error.WriteLine("usage: TaskHost <assembly> <type> <parameters xml file> [<build number> <branch> <drop> [<flavor> [<requester>]]]");
             return 2;
         }
+        // The channel the tasks reach the service controller with, as App.config describes it.
+        RemotingConfiguration.Configure(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile, false);
         TaskInfo info = new TaskInfo(File.ReadAllText(args[2]));
         info.Assembly = args[0];
         info.Type = args[1];

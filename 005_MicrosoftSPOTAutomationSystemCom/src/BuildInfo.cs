@@ -4,6 +4,7 @@
  */
 using System;
 using System.IO;
+using System.Xml;
 using System.Xml.Serialization;
 
 namespace Microsoft.SPOT.Automation.Build.Common
@@ -56,13 +57,19 @@ namespace Microsoft.SPOT.Automation.Build.Common
         public BuildInfo[] Builds { get; set; }
     }
 
+    /// <summary>
+    /// Saves a collection as XML that names BuildResults.xsl, shipped beside this assembly, as its
+    /// stylesheet, so that it reads as an HTML report.
+    /// </summary>
     public static class BuildResultsFactory
     {
         public static void SaveLog(BuildInfoCollection collection, String path)
         {
             Directory.CreateDirectory(global::System.IO.Path.GetDirectoryName(path));
-            using (StreamWriter writer = new StreamWriter(path))
+            String stylesheet = global::System.IO.Path.Combine(global::System.IO.Path.GetDirectoryName(typeof(BuildResultsFactory).Assembly.Location), "BuildResults.xsl");
+            using (XmlWriter writer = XmlWriter.Create(path, new XmlWriterSettings { Indent = true }))
             {
+                writer.WriteProcessingInstruction("xml-stylesheet", "type='text/xsl' href='" + stylesheet + "'");
                 new XmlSerializer(typeof(BuildInfoCollection)).Serialize(writer, collection);
             }
         }
