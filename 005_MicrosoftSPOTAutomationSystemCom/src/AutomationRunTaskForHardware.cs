@@ -4,6 +4,7 @@
  */
 using System;
 using System.Diagnostics;
+using System.IO;
 using Microsoft.SPOT.Automation.Powershell;
 
 namespace Microsoft.SPOT.Automation.System.Common
@@ -36,7 +37,8 @@ namespace Microsoft.SPOT.Automation.System.Common
 
             LogUtil.WriteInformation(taskTestLog, "Testing Porting Kit " + m_Locations.PortingKitName + " Porting Kits from build " + m_Locations.ParentEventArgs.BuildNumber);
 
-            string path = @"C:\PK\Scenarios\PKTest.PS1";
+            // The scenarios sit in the porting kit build root (C:\PK\ in the lab).
+            string path = Path.Combine(m_Locations.Root, "Scenarios", "PKTest.PS1");
             try
             {
                 Microsoft.SPOT.Automation.Powershell.PowershellScript.Execute(path);

@@ -66,7 +66,7 @@ namespace Microsoft.SPOT.Automation.Build.Common
         public static void SaveLog(BuildInfoCollection collection, String path)
         {
             Directory.CreateDirectory(global::System.IO.Path.GetDirectoryName(path));
-            String stylesheet = global::System.IO.Path.Combine(global::System.IO.Path.GetDirectoryName(typeof(BuildResultsFactory).Assembly.Location), "BuildResults.xsl");
+            String stylesheet = global::System.IO.Path.Combine(global::System.IO.Path.GetDirectoryName(new Uri(typeof(BuildResultsFactory).Assembly.CodeBase).LocalPath), "BuildResults.xsl");
             using (XmlWriter writer = XmlWriter.Create(path, new XmlWriterSettings { Indent = true }))
             {
                 writer.WriteProcessingInstruction("xml-stylesheet", "type='text/xsl' href='" + stylesheet + "'");

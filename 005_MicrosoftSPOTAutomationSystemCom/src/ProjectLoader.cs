@@ -23,7 +23,7 @@ namespace Microsoft.SPOT.Automation.System.Common
                     String path = global::System.Environment.GetEnvironmentVariable("AutomationSettings");
                     if (String.IsNullOrEmpty(path))
                     {
-                        path = Path.Combine(Path.GetDirectoryName(typeof(ProjectLoader).Assembly.Location), "Automation.settings.xml");
+                        path = Path.Combine(Path.GetDirectoryName(new Uri(typeof(ProjectLoader).Assembly.CodeBase).LocalPath), "Automation.settings.xml");
                     }
                     Project project = new Project(new Engine());
                     project.Load(path);

@@ -1,7 +1,7 @@
 /*
  * Replaces the running controller's own files by handing the work to a separate ServiceUpdater.exe
  * process. Update copies the updater's exe and pdb from the source folder into the folder of the
- * current executable. It then starts the updater with that folder as working directory, passing
+ * current program (its entry assembly, which under Mono is not the process's main module). It then starts the updater with that folder as working directory, passing
  * the target folder, source folder, service name and executable name as arguments, and blocks
  * until it exits.
  */
@@ -26,10 +26,10 @@ namespace Microsoft.SPOT.Automation.System.Common
         public static void Update(String sourcePath)
         {
             String updatePath = 
-                Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
+                Path.GetDirectoryName(global::System.Reflection.Assembly.GetEntryAssembly().Location);
             
             // create updater assemblies
-            String processName = Path.GetFileNameWithoutExtension(Process.GetCurrentProcess().MainModule.FileName);
+            String processName = Path.GetFileNameWithoutExtension(global::System.Reflection.Assembly.GetEntryAssembly().Location);
             // Only two executable names map to a service; any other name leaves this null, which
             // String.Format writes as an empty /n: value.
             String serviceName = null;
@@ -43,8 +43,8 @@ namespace Microsoft.SPOT.Automation.System.Common
             }
             // Both copies overwrite existing files, so an updater left from an earlier run is
             // replaced.
-            File.Copy(sourcePath + "\\ServiceUpdater.exe", updatePath + "\\ServiceUpdater.exe", true);
-            File.Copy(sourcePath + "\\ServiceUpdater.pdb", updatePath + "\\ServiceUpdater.pdb", true);
+            File.Copy(Path.Combine(sourcePath, "ServiceUpdater.exe"), Path.Combine(updatePath, "ServiceUpdater.exe"), true);
+            File.Copy(Path.Combine(sourcePath, "ServiceUpdater.pdb"), Path.Combine(updatePath, "ServiceUpdater.pdb"), true);
 
             ProcessStartInfo startInfo = new ProcessStartInfo("ServiceUpdater.exe", String.Format("/d:\"{0}\" /s:\"{1}\" /n:{2} /e:{3}", updatePath, sourcePath, serviceName, processName));
             startInfo.WorkingDirectory = updatePath;

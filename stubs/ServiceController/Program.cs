@@ -3,6 +3,7 @@
  * this machine that registers IServiceController at ServiceController.soap and prints each event
  * it is sent.
  *   ServiceController <port>
+ *   ServiceController update <source folder>   (updates its own files through ServiceUpdate)
  */
 using System;
 using System.Runtime.Remoting;
@@ -22,6 +23,18 @@ public class ServiceController : MarshalByRefObject, IServiceController
 
     static void Main(string[] args)
     {
+        if (args[0] == "update")
+        {
+            try
+            {
+                ServiceUpdate.Update(args[1]);
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine(e.Message);
+            }
+            return;
+        }
         ChannelServices.RegisterChannel(new HttpChannel(Int32.Parse(args[0])), false);
         RemotingConfiguration.RegisterWellKnownServiceType(typeof(ServiceController), "ServiceController.soap", WellKnownObjectMode.Singleton);
         Console.WriteLine("Service controller listening on port " + args[0]);
