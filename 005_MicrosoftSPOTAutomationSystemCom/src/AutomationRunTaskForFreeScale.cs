@@ -4,6 +4,7 @@
  * the run finished.
  */
 using System;
+using System.IO;
 
 namespace Microsoft.SPOT.Automation.System.Common
 {
@@ -37,14 +38,7 @@ namespace Microsoft.SPOT.Automation.System.Common
 
             LogUtil.WriteInformation(LogFactory.GetLog("Automation Machine Setup"), "Preparing to install the imxs_net image from " + imageDrop);
 
-            // Adds a trailing backslash so the relative image path joins correctly, e.g. X:\Drop
-            // becomes X:\Drop\ARM\RVDS3.1\...\tinyclr.hex.
-            if (!imageDrop.EndsWith("\\"))
-            {
-                imageDrop = string.Format("{0}\\", imageDrop);
-            }
-
-            string imageName = imageDrop + @"ARM\RVDS3.1\LE\FLASH\debug\iMXS_net\bin\tinyclr.hex";
+            string imageName = Path.Combine(imageDrop, "ARM", "RVDS3.1", "LE", "FLASH", "debug", "iMXS_net", "bin", "tinyclr.hex");
 
             // InstallImage returns the device name used from here on, replacing the default; the
             // same imagePath value is passed to both install calls.

@@ -5,6 +5,7 @@
  * raise the completion event is only logged.
  */
 using System;
+using System.IO;
 using System.Timers;
 
 using Microsoft.SPOT.Automation.Common;
@@ -29,9 +30,7 @@ namespace Microsoft.SPOT.Automation.System.Common
             // value.
             string deviceName = "PhytecPCM023";
 
-            // The relative path is joined to DropRoot with no separator, so DropRoot must end with
-            // a backslash.
-            string imageToInstall = buildArgs.DropRoot + @"ARM\RVDS3.1\LE\FLASH\debug\PCM023\bin\tinyclr.hex";
+            string imageToInstall = Path.Combine(buildArgs.DropRoot.FullName, "ARM", "RVDS3.1", "LE", "FLASH", "debug", "PCM023", "bin", "tinyclr.hex");
             // Because the prefix is com1, PrepAndRunTests sends "com1" as the device name and
             // takes the device id from the text after the last underscore of this returned name.
             deviceName = InstallUtility.InstallImage(imageToInstall, "serial", devicePrefix, deviceName, false, SetupAutomationRunMachine.ProductVersion);

@@ -6,6 +6,7 @@
  * first.
  */
 using System;
+using System.IO;
 using Microsoft.SPOT.Automation.Powershell;
 
 namespace Microsoft.SPOT.Automation.System.Common
@@ -28,7 +29,7 @@ namespace Microsoft.SPOT.Automation.System.Common
 
             // The image path is the drop root, then the branch, then a fixed instrumented build
             // output path.
-            string hexOutputPath = string.Format("{0}\\{1}\\{2}", buildEventArgs.DropRoot, buildEventArgs.Branch, "BuildOutput\\ARM\\RVDS3.1\\LE\\FLASH\\instrumented\\iMXS_net\\bin\\tinyclr.hex");
+            string hexOutputPath = Path.Combine(buildEventArgs.DropRoot.FullName, buildEventArgs.Branch, "BuildOutput", "ARM", "RVDS3.1", "LE", "FLASH", "instrumented", "iMXS_net", "bin", "tinyclr.hex");
             // The true argument marks a profiler run, which skips the hex file check and tolerates
             // a failed dat deployment. The returned device name replaces prodName for the test
             // run.

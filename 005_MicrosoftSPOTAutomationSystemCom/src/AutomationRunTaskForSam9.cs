@@ -5,6 +5,7 @@
  * logged and the task still returns true.
  */
 using System;
+using System.IO;
 using Microsoft.SPOT.Automation.Build.Common;
 
 namespace Microsoft.SPOT.Automation.System.Common
@@ -23,9 +24,7 @@ namespace Microsoft.SPOT.Automation.System.Common
 
             String transport = "at91sam9261_ek";
             String device = "a7e70ea2";
-            // DropRoot's string form is joined directly to the relative path, so the drop root
-            // must end with a separator.
-            String pathToImage = buildArgs.DropRoot + @"ARM\RVDS3.1\LE\FLASH\debug\SAM9261_EK\bin\tinyclr.hex";
+            String pathToImage = Path.Combine(buildArgs.DropRoot.FullName, "ARM", "RVDS3.1", "LE", "FLASH", "debug", "SAM9261_EK", "bin", "tinyclr.hex");
             // install the SAM9261 image from the build drop
             device = InstallUtility.InstallImage(pathToImage, "usb", transport, device, false, SetupAutomationRunMachine.ProductVersion);
 

@@ -316,9 +316,9 @@ namespace Microsoft.SPOT.Automation.System.Common
             }
             // For an InstallRoot of "D:\SDK", the tools path becomes "D:\SDK\tools\" and the test
             // tools path becomes "D:\SDK\Tests\Tools\".
-            m_toolsPath = (string)installDir.GetValue("InstallRoot") + @"\tools\";
+            m_toolsPath = Path.Combine((string)installDir.GetValue("InstallRoot"), "tools") + Path.DirectorySeparatorChar;
             m_pathToMFDeploy = m_toolsPath + "MFDeployEngine.dll";
-            m_testToolsPath = (string)installDir.GetValue("InstallRoot") + @"\Tests\Tools\";
+            m_testToolsPath = Path.Combine((string)installDir.GetValue("InstallRoot"), "Tests", "Tools") + Path.DirectorySeparatorChar;
         }
 
         internal static string DeviceName

@@ -414,12 +414,12 @@ namespace Microsoft.SPOT.Automation.System.Common
         /// </summary>
         private static void DeployImage(Type t, String rootPath, object mfDevice, Boolean isProfilerRun)
         {
-            String configHexFile = rootPath + @"\ER_CONFIG";
-            String configSigFile = rootPath + @"\ER_CONFIG.sig";
-            String datHexFile = rootPath + @"\ER_DAT";
-            String datSigFile = rootPath + @"\ER_DAT.sig";
-            String flashHexFile = rootPath + @"\ER_FLASH";
-            String flashSigFile = rootPath + @"\ER_FLASH.sig";
+            String configHexFile = Path.Combine(rootPath, "ER_CONFIG");
+            String configSigFile = Path.Combine(rootPath, "ER_CONFIG.sig");
+            String datHexFile = Path.Combine(rootPath, "ER_DAT");
+            String datSigFile = Path.Combine(rootPath, "ER_DAT.sig");
+            String flashHexFile = Path.Combine(rootPath, "ER_FLASH");
+            String flashSigFile = Path.Combine(rootPath, "ER_FLASH.sig");
 
            if (!DeploymentHelper(mfDevice, "dat", datHexFile, datSigFile, isProfilerRun, t))
                 throw new ApplicationException("Unable to deploy the dat image to the device");
@@ -477,9 +477,10 @@ namespace Microsoft.SPOT.Automation.System.Common
                         throw e;
                     }
                     // Exceptions raised inside a reflection call arrive wrapped, so the inner
-                    // exception carries the engine's own message and stack trace.
-                    LogUtil.WriteInformation(LogFactory.GetLog("Deploy Image to Device"), "Exception thrown when attempting to deploy image: " + e.InnerException.Message);
-                    LogUtil.WriteInformation(LogFactory.GetLog("Deploy Image to Device"), "Stack Trace: " + e.InnerException.StackTrace);
+                    // exception carries the engine's own message and stack trace; one raised by
+                    // the call itself has none.
+                    LogUtil.WriteInformation(LogFactory.GetLog("Deploy Image to Device"), "Exception thrown when attempting to deploy image: " + (e.InnerException ?? e).Message);
+                    LogUtil.WriteInformation(LogFactory.GetLog("Deploy Image to Device"), "Stack Trace: " + (e.InnerException ?? e).StackTrace);
                     Thread.Sleep(5000);
                     string ping = CheckForPowerReset();
                     LogUtil.WriteInformation(LogFactory.GetLog("Deploy Image to Device"), "Ping Device Response after a failed deployment attempt #" + (3 - attempts) + ": " + ping);

@@ -8,6 +8,7 @@
  * static fields are shared within the AppDomain, and each RunTests call overwrites them.
  */
 using System;
+using System.IO;
 using System.Reflection;
 using System.Collections;
 using Microsoft.Build.Utilities;
@@ -68,8 +69,8 @@ namespace Microsoft.SPOT.Automation.System.Common
                 m_toolsPath = InstallUtility.MFToolsPath;       
             }
 
-            // Plain concatenation: "C:\Tools" becomes "C:\Tools\RunTests.exe".
-            m_pathToRunTest = testToolsPath + @"\RunTests.exe";
+            // "C:\Tools" becomes "C:\Tools\RunTests.exe".
+            m_pathToRunTest = Path.Combine(testToolsPath, "RunTests.exe");
             m_testToolsPath = testToolsPath;
 
             m_isProfilerRun = isProfilerRun;

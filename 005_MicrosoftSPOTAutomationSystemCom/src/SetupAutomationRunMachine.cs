@@ -70,6 +70,8 @@ namespace Microsoft.SPOT.Automation.System.Common
             string installRoot = Path.GetDirectoryName(Path.GetDirectoryName(InstallUtility.MFToolsPath));
             string testToolsPath = Path.Combine(installRoot, "Tests", "Tools");
 
+            // The results hold the runner's own objects, loaded here as they come back.
+            AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(InstallUtility.LoadComponentAssembly);
             AppDomain domain = AppDomain.CreateDomain("RunTestsDomain");
             AutomationRunDetails run;
             try

@@ -1,7 +1,7 @@
 /*
  * Stand-in for msiexec.exe. "/i <package> [/q] [INSTALLDIR=dir] [/lvx log] ..." installs a package:
  * a text file in which each "--- <relative path>" line starts a file and the lines up to the next
- * one are its text; the files are written under INSTALLDIR (else the current folder). A package
+ * one are its text; the files are written under INSTALLDIR (else a temporary folder named after the package). A package
  * without files fails with 1603, as a broken package does. "/x <product> ..." records the
  * uninstall. Either writes what it did to the /lvx log and prints it.
  */
@@ -13,7 +13,7 @@ static class MsiExec
 {
     public static int Run(string[] args)
     {
-        string mode = null, product = null, log = null, installDir = Directory.GetCurrentDirectory();
+        string mode = null, product = null, log = null, installDir = null;
         for (int i = 0; i < args.Length; i++)
         {
             string arg = args[i];
@@ -21,6 +21,7 @@ static class MsiExec
             else if (arg.StartsWith("/l", StringComparison.OrdinalIgnoreCase) && i + 1 < args.Length) { log = args[++i]; }
             else if (arg.StartsWith("INSTALLDIR=", StringComparison.OrdinalIgnoreCase)) { installDir = arg.Substring(11); }
         }
+        installDir = installDir ?? Path.Combine(Path.GetTempPath(), Path.GetFileNameWithoutExtension(product ?? ""));
         List<string> record = new List<string>();
         int exitCode = 0;
         if (mode == "/i")

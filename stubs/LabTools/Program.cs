@@ -1,7 +1,7 @@
 /*
  * Stand-in for Windows tools the automation tasks start (not the real ones): run as cmd.exe,
  * msiexec.exe or ServiceUpdater.exe, it does that tool's work on this machine; run with "smtp" it is the
- * lab's mail server.
+ * lab's mail server, with "power" the lab's power switch.
  */
 using System;
 using System.IO;
@@ -24,6 +24,7 @@ static class Program
             case "msiexec": return MsiExec.Run(args);
             case "serviceupdater": return ServiceUpdater.Run(args);
             case "smtp": return SmtpPickup.Run(args);
+            case "power": return PowerSwitch.Run(args);
         }
         Console.Error.WriteLine("Start this program as cmd.exe, msiexec.exe or ServiceUpdater.exe");
         return 1;
