@@ -1,0 +1,1 @@
+signature of ER_FLASH for PCM023

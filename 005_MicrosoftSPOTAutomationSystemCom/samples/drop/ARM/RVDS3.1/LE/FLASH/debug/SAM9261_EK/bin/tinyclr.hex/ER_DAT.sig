@@ -1,0 +1,1 @@
+signature of ER_DAT for SAM9261_EK

@@ -1,0 +1,1 @@
+signature of ER_DAT for iMXS_net

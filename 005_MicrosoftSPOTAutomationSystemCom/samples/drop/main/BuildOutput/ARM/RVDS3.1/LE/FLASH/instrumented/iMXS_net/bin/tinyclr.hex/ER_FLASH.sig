@@ -1,0 +1,1 @@
+signature of the instrumented ER_FLASH
