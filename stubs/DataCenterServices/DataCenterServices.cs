@@ -110,9 +110,10 @@ namespace DataCenterServices
             return n.ChildNodes.OfType<XmlElement>().Where(e => name == null || e.LocalName == name);
         }
 
+        // Times go out in local time, as a server in the client's zone writes them.
         static string Time(DateTime t)
         {
-            return XmlConvert.ToString(t, XmlDateTimeSerializationMode.Utc);
+            return XmlConvert.ToString(t, XmlDateTimeSerializationMode.Local);
         }
 
         static DateTime Time(string s)
@@ -164,14 +165,16 @@ namespace DataCenterServices
                         w.WriteEndElement();
                         break;
                     case "GetFrameStreamInfo":
-                        if (station != null && station["frame"] != null)
+                        if (station != null)
                         {
+                            // A station without frames has an empty range: frame 0, starting and ending now.
                             List<XmlElement> fs = Children(station, "frame").ToList();
+                            string now = Time(DateTime.UtcNow);
                             w.WriteStartElement(op + "Result", ns);
-                            w.WriteElementString("frameStreamStartTime", ns, Time(Time(fs[0].GetAttribute("time"))));
-                            w.WriteElementString("frameStreamStartNumber", ns, fs[0].GetAttribute("number"));
-                            w.WriteElementString("frameStreamEndTime", ns, Time(Time(fs[fs.Count - 1].GetAttribute("time"))));
-                            w.WriteElementString("frameStreamEndNumber", ns, fs[fs.Count - 1].GetAttribute("number"));
+                            w.WriteElementString("frameStreamStartTime", ns, fs.Count == 0 ? now : Time(Time(fs[0].GetAttribute("time"))));
+                            w.WriteElementString("frameStreamStartNumber", ns, fs.Count == 0 ? "0" : fs[0].GetAttribute("number"));
+                            w.WriteElementString("frameStreamEndTime", ns, fs.Count == 0 ? now : Time(Time(fs[fs.Count - 1].GetAttribute("time"))));
+                            w.WriteElementString("frameStreamEndNumber", ns, fs.Count == 0 ? "0" : fs[fs.Count - 1].GetAttribute("number"));
                             w.WriteEndElement();
                         }
                         break;

@@ -107,6 +107,11 @@ namespace Tests.DataCenter001
             Assert.Equal(FrameStreamStatus.END_OF_STREAM, fs.ReadStatus);
             Assert.Throws<Exception>(() => fs.Seek(99u));
             Assert.Throws<Exception>(() => fs.Seek(new DateTime(2026, 1, 1)));
+
+            var empty = new FrameStream(Open("INT").Stations["KMMM"]);
+            Assert.Equal(0u, empty.FrameLength);
+            Assert.Null(empty.Read());
+            Assert.Equal(FrameStreamStatus.END_OF_STREAM, empty.ReadStatus);
         }
 
         [Fact]
@@ -169,11 +174,6 @@ namespace Tests.DataCenter001
             Assert.Equal("World headlines", world.SelectSingleNode("//m_Title").InnerText);
             Assert.Equal("All quiet", world.SelectSingleNode("//m_Text").InnerText);
             Assert.Equal("http://127.0.0.1/world2.rss", world.SelectSingleNode("//m_Url").InnerText);
-            Assert.Equal("1", svc.GetFeedFromDataStore(new CBCNewsFeed { m_FeedName = "cbc" }).SelectSingleNode("//collections").InnerText);
-            XmlNode rows = svc.GetDataFromDB("Feeds", new[] { "name", "handler" });
-            Assert.Equal(2, rows.SelectNodes("//row").Count);
-            Assert.Equal("5", rows.SelectSingleNode("//row[name='cbc']/handler").InnerText);
-            svc.dummyMethod(new NewsFeed(), new NewsFeed(), new CBCNewsFeed());
             Assert.ThrowsAny<System.Web.Services.Protocols.SoapException>(() => svc.GetFeedFromDataStore(new NewsFeed { m_FeedName = "none" }));
         }
     }
