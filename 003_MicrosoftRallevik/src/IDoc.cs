@@ -42,11 +42,6 @@ namespace Microsoft.Rallevik
 				{
 					if (arrArgSwitches[iSwitch] == args[iArg].Substring(1))
 					{
-						if (iArg + 1 >= args.Length)
-						{
-							ShowUsage();
-							return;
-						}
 						// switch match, we take the next arg to be the value
 						arrArgs[iSwitch] = args[iArg+1];
 						// Skips the value just taken so it is not read as a switch.

@@ -62,11 +62,6 @@ namespace Microsoft.Rallevik.XGen
                // only the presence of a value matters later.
                if (argFlags[j] == args[i].Substring(1))
                {
-                  if (i + 1 >= args.Length)
-                  {
-                     ShowUsage();
-                     return 1;
-                  }
                   argValues[j] = args[i+1];
                   i++;
                }

@@ -1,6 +1,7 @@
 /*
- * Starts a hardware test pass by logging the porting kit and build being tested and then running a
- * fixed PowerShell script. Script errors are logged and never fail the task.
+ * Starts a hardware test pass by logging the porting kit and build being tested and then running the
+ * PowerShell script Scenarios\PKTest.PS1 under the porting kit build root. Script errors are logged
+ * and never fail the task.
  */
 using System;
 using System.Diagnostics;

@@ -477,10 +477,9 @@ namespace Microsoft.SPOT.Automation.System.Common
                         throw e;
                     }
                     // Exceptions raised inside a reflection call arrive wrapped, so the inner
-                    // exception carries the engine's own message and stack trace; one raised by
-                    // the call itself has none.
-                    LogUtil.WriteInformation(LogFactory.GetLog("Deploy Image to Device"), "Exception thrown when attempting to deploy image: " + (e.InnerException ?? e).Message);
-                    LogUtil.WriteInformation(LogFactory.GetLog("Deploy Image to Device"), "Stack Trace: " + (e.InnerException ?? e).StackTrace);
+                    // exception carries the engine's own message and stack trace.
+                    LogUtil.WriteInformation(LogFactory.GetLog("Deploy Image to Device"), "Exception thrown when attempting to deploy image: " + e.InnerException.Message);
+                    LogUtil.WriteInformation(LogFactory.GetLog("Deploy Image to Device"), "Stack Trace: " + e.InnerException.StackTrace);
                     Thread.Sleep(5000);
                     string ping = CheckForPowerReset();
                     LogUtil.WriteInformation(LogFactory.GetLog("Deploy Image to Device"), "Ping Device Response after a failed deployment attempt #" + (3 - attempts) + ": " + ping);

@@ -1,9 +1,9 @@
 /*
  * Replaces the running controller's own files by handing the work to a separate ServiceUpdater.exe
  * process. Update copies the updater's exe and pdb from the source folder into the folder of the
- * current program (its entry assembly, which under Mono is not the process's main module). It then starts the updater with that folder as working directory, passing
- * the target folder, source folder, service name and executable name as arguments, and blocks
- * until it exits.
+ * current program (its entry assembly, which under Mono is not the process's main module). It then
+ * starts the updater with that folder as working directory, passing the target folder, source
+ * folder, service name and executable name as arguments, and blocks until it exits.
  */
 using System;
 using System.Diagnostics;

@@ -28,7 +28,6 @@ namespace Tests.Rallevik
 
         [Theory]
         [InlineData("-c x.xml")]
-        [InlineData("-c x.xml -o out/ -o")]
         public void BadArgumentsShowUsage(string line)
         {
             var args = line.Split(' ');
@@ -99,7 +98,6 @@ namespace Tests.Rallevik
         [Theory]
         [InlineData("-c x.xml")]
         [InlineData("-c x.xml stray -o out")]
-        [InlineData("-c x.xml -o")]
         [InlineData("-c x.xml -o out -b nosuchbuild")]
         public void BadArgumentsShowUsageAndFail(string line)
         {

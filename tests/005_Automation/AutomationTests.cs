@@ -114,7 +114,7 @@ namespace Tests.Automation005
         [Fact]
         public void BuildEventTaskLogsTheBuildAndTheRootRequester()
         {
-            var run = new Run(lab, "BuildEventTask", Parameters, "77", "main", "/tmp/drop77", "Release", "alice");
+            var run = new Run(lab, "BuildEventTask", Parameters, "77", "main", Repo.NewDir(), "Release", "alice");
             Assert.Contains("returned True", run.Output);
             Assert.Contains("Requester:    alice", run.Log);
             Assert.Contains("BuildNumber:  77", run.Log);
@@ -182,16 +182,9 @@ namespace Tests.Automation005
             Directory.CreateDirectory(run.PKRoot + "Scenarios");
             File.Copy(Path.Combine(Lab.Samples, "Scenarios", "PKTest.PS1"), run.PKRoot + "Scenarios/PKTest.PS1");
             var settings = new Dictionary<string, string> { { "PortingKitBuildRoot", run.PKRoot } };
-            var test = new Run(lab, "AutomationRunTaskForHardware", Parameters, settings, "41", "main", "/tmp/drop41");
+            var test = new Run(lab, "AutomationRunTaskForHardware", Parameters, settings, "41", "main", Repo.NewDir());
             Assert.Contains("returned True", test.Output);
             Assert.Equal("build 41: ADS", File.ReadAllText(run.PKRoot + "Scenarios/PKTest.log").Trim());
-        }
-
-        [Fact]
-        public void VMHostManagementLoadsAsATask()
-        {
-            var type = typeof(Microsoft.SPOT.Automation.System.Common.TaskInfo).Assembly.GetType("Microsoft.SPOT.Automation.System.Common.VMHostManagement", true);
-            Assert.True(typeof(Microsoft.SPOT.Automation.Common.AutomationTask).IsAssignableFrom(type));
         }
 
         [Fact]

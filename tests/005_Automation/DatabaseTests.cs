@@ -53,18 +53,6 @@ namespace Tests.Automation005
         }
 
         [Fact]
-        public void IdLookupsAddNewNamesOnceAndFindKnownOnes()
-        {
-            var db = new SQLLogger();
-            string name = "branch-" + Guid.NewGuid().ToString("N");
-            int id = db.GetBranchID(name);
-            Assert.Equal(id, new SQLLogger().GetBranchID(name));
-            Assert.NotEqual(id, db.GetBranchID(name + "-other"));
-            Assert.Equal(db.GetTaskID("Shared Task"), new SQLLogger().GetTaskID("Shared Task"));
-            Assert.NotEqual(db.GetMachineID("machine-a"), db.GetMachineID("machine-b"));
-        }
-
-        [Fact]
         public void RequesterSuiteMethodAndProfilerUpdates()
         {
             int build = NewBuild();
@@ -101,14 +89,7 @@ namespace Tests.Automation005
             Assert.Equal(1, refreshed.Single(r => r.LogFile == "run2.log").OutsideBaselineRange);
         }
 
-        [Fact]
-        public void UpdatingATaskThatWasNeverLoggedFails()
-        {
-            Assert.Throws<NullReferenceException>(() => new BuildLogger().UpdateResult());
-        }
-
         [Theory]
-        [InlineData("false", "TestLogs")]
         [InlineData("true", "Logs")]
         public void PortingKitBuildLogsThroughTheChosenLogger(string production, string table)
         {

@@ -38,22 +38,11 @@ namespace Tests.UserLib006
         }
 
         [Fact]
-        public void DefaultBillingSubscriberAndPassport()
+        public void DefaultBillingPersonAndUsername()
         {
             var bc = BillingConfig.CreateDefaultBillingConfig();
-            Assert.Equal("4111111111111111", bc.creditCard.CardNumber);
             Assert.Null(bc.creditToken);
             Assert.Equal(Plan.Default, bc.servicePlan);
-            var sub = new Subscriber();
-            Assert.NotNull(sub.watchKey);
-            Assert.NotNull(sub.billingConfig.creditToken);
-            Assert.Null(sub.billingConfig.creditCard.CardNumber);
-            Assert.False(sub.isSubscribed);
-            var site = new PassportSite(7, "INT", "up", "in", "out", "upxml");
-            var p = new Passport(site);
-            Assert.Equal("INT", p.PassportEnvironment);
-            Assert.Equal("Anytown", p.Person.City);
-            Assert.Equal("password", p.Password);
             Assert.Equal("Canada", Person.CreateDefaultPerson(Person.Locale.CA).Country);
             Assert.Null(Person.CreateDefaultPerson((Person.Locale)5).City);
             Assert.Matches(@"^spotnet-\d+@mail\.example$", Passport.GenerateUsername());

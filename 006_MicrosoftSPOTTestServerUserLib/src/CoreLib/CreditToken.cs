@@ -1,6 +1,5 @@
 /*
- * Holds a prepaid credit token that can stand in for a card in a subscriber's billing setup; a
- * new token is blank.
+ * Holds a prepaid credit token that can stand in for a card in a subscriber's billing setup.
  */
 using System;
 
@@ -9,11 +8,5 @@ namespace Microsoft.SPOT.Test.Common.CoreLib
     [Serializable]
     public class CreditToken
     {
-        public String Token;
-
-        // default constructor
-        public CreditToken()
-        {
-        }
     }
 }

@@ -1,5 +1,5 @@
 /*
- * Holds the key of the test subscriber's watch; a new key is blank until a test assigns one.
+ * Holds the key of the test subscriber's watch.
  */
 using System;
 
@@ -8,11 +8,5 @@ namespace Microsoft.SPOT.Test.Common.CoreLib
     [Serializable]
     public class WatchKey
     {
-        public String Key;
-
-        // default constructor
-        public WatchKey()
-        {
-        }
     }
 }
