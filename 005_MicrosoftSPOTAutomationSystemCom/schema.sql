@@ -2,6 +2,8 @@
 CREATE TABLE "Machines" ("ID" serial PRIMARY KEY, "MachineName" varchar(256) NOT NULL UNIQUE);
 CREATE TABLE "Tasks" ("ID" serial PRIMARY KEY, "TaskName" varchar(256) NOT NULL UNIQUE);
 CREATE TABLE "Transports" ("ID" serial PRIMARY KEY, "Transport" varchar(64) NOT NULL UNIQUE);
+-- In the order of BuildLogger's Transport numbers (Emulator 1 ... None 5), which it also writes.
+INSERT INTO "Transports" ("Transport") VALUES ('Emulator'), ('USB'), ('Serial'), ('Network'), ('None');
 CREATE TABLE "Branches" ("ID" serial PRIMARY KEY, "Branch" varchar(256) NOT NULL UNIQUE);
 CREATE TABLE "Flavors" ("ID" serial PRIMARY KEY, "Flavor" varchar(64) NOT NULL UNIQUE);
 CREATE TABLE "Requestors" ("ID" serial PRIMARY KEY, "Requestor" varchar(256) NOT NULL UNIQUE);

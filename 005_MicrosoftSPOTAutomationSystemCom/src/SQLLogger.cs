@@ -112,22 +112,24 @@ namespace Microsoft.SPOT.Automation.System.Common
         }
 
         /// <summary>
-        /// Links the suite's profiler rows of the log file to the logged task whose link is the
-        /// results page.
+        /// Links the suite's profiler rows of the log file that are not linked yet to the newest
+        /// logged task whose link is the results page, in Logs or TestLogs, whichever its logger
+        /// wrote (one sequence numbers the rows of both).
         /// </summary>
         public void UpdateClrProfilerData(string testSuite, string logFile, string resultsPath)
         {
-            LogTable log = Logs.Where(r => r.Link == resultsPath).OrderByDescending(r => r.ID).FirstOrDefault();
+            int logId = Math.Max(Logs.Where(r => r.Link == resultsPath).Max(r => (int?)r.ID) ?? 0,
+                TestLogs.Where(r => r.Link == resultsPath).Max(r => (int?)r.ID) ?? 0);
             TestSuiteTable suite = GetTable<TestSuiteTable>().FirstOrDefault(r => r.Name == testSuite);
-            if (log == null || suite == null)
+            if (logId == 0 || suite == null)
             {
                 return;
             }
-            foreach (CLRProfilerDataTable row in GetTable<CLRProfilerDataTable>().Where(r => r.LogFile == logFile))
+            foreach (CLRProfilerDataTable row in GetTable<CLRProfilerDataTable>().Where(r => r.LogFile == logFile && r.LogId == 0))
             {
                 if (GetTable<TestMethodTable>().Any(m => m.ID == row.MethodId && m.SuiteID == suite.ID))
                 {
-                    row.LogId = log.ID;
+                    row.LogId = logId;
                 }
             }
             SubmitChanges();

@@ -188,12 +188,12 @@ namespace Tests.Automation005
         }
 
         [Fact]
-        public void ServiceUpdateCopiesAndStartsTheUpdater()
+        public void ServiceUpdateHandsTheControllerToTheUpdater()
         {
-            string source = Repo.NewDir();
+            string source = Repo.NewDir(), symbols = Guid.NewGuid().ToString("N");
             File.Copy(Path.Combine(Lab.Tools, "ServiceUpdater.exe"), Path.Combine(source, "ServiceUpdater.exe"));
-            File.WriteAllText(Path.Combine(source, "ServiceUpdater.pdb"), "symbols");
-            string update = "update-" + Guid.NewGuid().ToString("N") + ".txt";
+            File.WriteAllText(Path.Combine(source, "ServiceUpdater.pdb"), symbols);
+            string update = "update-" + symbols + ".txt";
             File.WriteAllText(Path.Combine(source, update), "new version");
 
             string controller = Repo.Path2("stubs", "ServiceController", Lab.Bin, "ServiceController.exe");
@@ -201,11 +201,14 @@ namespace Tests.Automation005
             var start = new ProcessStartInfo("mono", controller + " update " + source) { UseShellExecute = false, RedirectStandardOutput = true };
             start.EnvironmentVariables["PATH"] = Path.GetDirectoryName(controller) + ":" + start.EnvironmentVariables["PATH"];
             var p = Process.Start(start);
+            // The updater shares the controller's output, so this ends when both have.
             string output = p.StandardOutput.ReadToEnd();
             p.WaitForExit();
-            // The real updater restarts the service, so coming back to the caller is reported as a failure.
-            Assert.Contains("Service updater failed and returned 0", output);
+            Assert.DoesNotContain("Service updater failed", output);
+            Assert.Contains("Service to restart: mfservicecontroller", output);
             string target = Path.GetDirectoryName(controller);
+            Assert.Equal(symbols, File.ReadAllText(Path.Combine(target, "ServiceUpdater.pdb")));
+            Assert.True(File.Exists(Path.Combine(target, "ServiceUpdater.exe")));
             Assert.Equal("new version", File.ReadAllText(Path.Combine(target, update)));
             File.Delete(Path.Combine(target, update));
         }

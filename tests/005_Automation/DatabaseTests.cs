@@ -25,6 +25,8 @@ namespace Tests.Automation005
             var db = new SQLLogger();
             LogTable row = db.Logs.Single(r => r.BuildNumber == build);
             Assert.Equal((int)Results.InProgress, row.ResultID);
+            // The transport's row has the number that UpdateResult writes for it.
+            Assert.Equal(2, row.TransportID);
             Assert.Equal("Database Task", row.Task.TaskName);
 
             DateTime end = new DateTime(2026, 12, 24, 10, 30, 0);

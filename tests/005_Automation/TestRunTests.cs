@@ -131,8 +131,9 @@ namespace Tests.Automation005
                 Assert.StartsWith("ER_FLASH 0x10000080 instrumented", bench.Device(0, "ER_FLASH"));
                 var db = new SQLLogger();
                 int logId = db.TestLogs.Single(r => r.BuildNumber == build).ID;
-                var times = db.GetTable<CLRProfilerDataTable>().Where(r => r.LogFile == bench.Drop + "Threading.log").OrderBy(r => r.InclusiveTime).Select(r => r.InclusiveTime).ToList();
-                Assert.Equal(new[] { 80, 120, 300 }, times);
+                var rows = db.GetTable<CLRProfilerDataTable>().Where(r => r.LogFile == bench.Drop + "Threading.log").OrderBy(r => r.InclusiveTime).ToList();
+                Assert.Equal(new[] { 80, 120, 300 }, rows.Select(r => r.InclusiveTime));
+                Assert.All(rows, r => Assert.Equal(logId, r.LogId));
                 Assert.Contains(lab.Events, e => e.StartsWith("ProfilingRunTaskCompleted:") && e.Contains(" " + build + " "));
             }
         }
@@ -142,10 +143,16 @@ namespace Tests.Automation005
         {
             using (var bench = new Bench())
             {
+                Assert.Contains("returned False", bench.Run(lab, "AutomationRunTaskMFUnInstall", NewBuild()).Output);
+                string sdk = Path.Combine(Path.GetTempPath(), "MicroFrameworkSDK", "version.txt");
+                Process.Start(new ProcessStartInfo("mono", Path.Combine(Lab.Tools, "LabTools.exe") + " msiexec /i " + bench.Drop + "SDK/MicroFrameworkSDK.MSI") { UseShellExecute = false, RedirectStandardOutput = true }).WaitForExit();
+                Assert.True(File.Exists(sdk));
+
                 int build = NewBuild();
                 var run = bench.Run(lab, "AutomationRunTaskMFUnInstall", build);
                 Assert.Contains("Uninstalled " + bench.Drop + "SDK/MicroFrameworkSDK.MSI", run.Output);
                 Assert.Contains("returned True", run.Output);
+                Assert.False(File.Exists(sdk));
                 Assert.Contains(lab.Events, e => e.StartsWith("AutomationTaskMFUnInstallCompleted:") && e.Contains(" " + build + " "));
 
                 var bare = new Run(lab, "AutomationRunTaskMFUnInstall", Path.Combine(Lab.Samples, "PortingKitBuild.xml"), bench.Settings);
