@@ -6,7 +6,7 @@ namespace Tests.System002
 {
     public class ExpressionTests
     {
-        public class Point { public int X; public int Y { get; set; } public static int Count { get; set; } public Point() { } public Point(int x) { X = x; } }
+        public class Point { public int X; public int Y { get; set; } internal int Z { get { return X; } } public static int Count { get; set; } public Point() { } public Point(int x) { X = x; } }
         public static int Twice(int v) { return v * 2; }
 
         [Fact]
@@ -47,6 +47,9 @@ namespace Tests.System002
             var y = Expression.Property(p, typeof(Point).GetProperty("Y").GetGetMethod().MethodHandle);
             Assert.Equal("p.Y", y.ToString());
             Assert.Equal(typeof(int), y.Type);
+            var getZ = typeof(Point).GetProperty("Z", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetGetMethod(true).MethodHandle;
+            Assert.Equal("p.Z", Expression.Property(p, getZ).ToString());
+            Assert.Equal("p.Z", Expression.Property(p, typeof(Point).TypeHandle, getZ).ToString());
         }
 
         [Fact]

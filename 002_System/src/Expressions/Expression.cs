@@ -104,7 +104,7 @@ namespace System.Expressions {
             // a property could be non public so we have to search all.
             PropertyInfo[] properties = declaringType.GetProperties(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
             foreach (PropertyInfo property2 in properties) {
-                if (property2.CanRead && property2.GetGetMethod() == mi) {
+                if (property2.CanRead && property2.GetGetMethod(true) == mi) {
                     return property2;
                 }
             }
@@ -118,7 +118,7 @@ namespace System.Expressions {
         /// </summary>
         static PropertyInfo GetProperty(Type type, RuntimeMethodHandle property) {
             PropertyInfo mi = GetProperty(property);
-            return type.GetProperty(mi.Name);
+            return type.GetProperty(mi.Name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
         }
 
         public static Binding Bind(RuntimeMethodHandle property, Expression expr) {
