@@ -37,11 +37,19 @@ namespace Microsoft.Rallevik
 			for (int iArg = 0; iArg < args.Length; iArg++)
 			{
 				if (args[iArg][0] != '-')
+				{
 					ShowUsage();
+					return;
+				}
 				for (int iSwitch = 0; iSwitch < arrArgSwitches.Length; iSwitch++)
 				{
 					if (arrArgSwitches[iSwitch] == args[iArg].Substring(1))
 					{
+						if (iArg + 1 == args.Length)
+						{
+							ShowUsage();
+							return;
+						}
 						// switch match, we take the next arg to be the value
 						arrArgs[iSwitch] = args[iArg+1];
 						// Skips the value just taken so it is not read as a switch.
@@ -71,15 +79,21 @@ namespace Microsoft.Rallevik
 			// the user's default credentials.
 			xslt.Load(Path.Combine(stDocTeamRoot, "build", "tools", "idoc", "xslt", "idoc.xsl"), settings, urlResolver);
 
-			// The folder is joined directly to the file name, so "out\" gives "out\idoc.xml".
-			string stFileOut = sOutDir + "idoc.xml";
+			// The file is written inside the folder, with or without a trailing separator.
+			string stFileOut = Path.Combine(sOutDir, "idoc.xml");
 			StreamWriter swOut = new StreamWriter(stFileOut, false, Encoding.GetEncoding("utf-8"));
 
-			// execute the transformation
-			xslt.Transform(sCDocXml, null, swOut);
+			try
+			{
+				// execute the transformation
+				xslt.Transform(sCDocXml, null, swOut);
 
-			swOut.Flush();
-			swOut.Close();
+				swOut.Flush();
+			}
+			finally
+			{
+				swOut.Close();
+			}
 
 			return stFileOut;
 		}

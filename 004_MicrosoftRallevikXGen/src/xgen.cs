@@ -62,6 +62,11 @@ namespace Microsoft.Rallevik.XGen
                // only the presence of a value matters later.
                if (argFlags[j] == args[i].Substring(1))
                {
+                  if (i + 1 == args.Length)
+                  {
+                     ShowUsage();
+                     return 1;
+                  }
                   argValues[j] = args[i+1];
                   i++;
                }
@@ -101,6 +106,7 @@ namespace Microsoft.Rallevik.XGen
          StreamWriter sw = new StreamWriter(sPath, false, Encoding.GetEncoding("utf-8"));
          XmlWriterSettings settings = new XmlWriterSettings();
          settings.Indent = true;
+         settings.CloseOutput = true;
          XmlWriter w = XmlWriter.Create(sw, settings);
 
          w.WriteProcessingInstruction("xml-stylesheet", "type='text/xsl' href='" + sXsltPath + "'");
@@ -153,7 +159,7 @@ namespace Microsoft.Rallevik.XGen
             }
             XmlNode xn = xnl[0];
             string defaultNamespace = xn["namespace"].InnerText;
-            xslPath = GetXSLPath(g_Xna1Dir, xn["xslt"].InnerText);
+            xslPath = GetXSLPath(g_Xna1Dir, null == xn["xslt"] ? null : xn["xslt"].InnerText);
 
             // we have to pass the default namespace into xgen.xsl via a parameter
             lst = new XsltArgumentList();
@@ -345,8 +351,10 @@ namespace Microsoft.Rallevik.XGen
       /// </summary>
       private static void RecurseChildNodes(XmlNode node)
       {
-         foreach (XmlNode n in node.ChildNodes)
+         // Walks backwards, so removing a child does not end the walk early.
+         for (int i = node.ChildNodes.Count - 1; i >= 0; i--)
          {
+            XmlNode n = node.ChildNodes[i];
             if (n.ChildNodes.Count > 0)
                RecurseChildNodes(n);
             if (n is XmlText)

@@ -24,6 +24,10 @@ namespace Tests.Rallevik
             Assert.Equal(10, doc.SelectNodes("/idoc/topic").Count);
             Assert.Equal("Grows the circle by a factor.", doc.SelectSingleNode("/idoc/topic[@name='Sample.Shapes.Circle.Scale(System.Double)']").InnerText);
             Assert.Equal("class", doc.SelectSingleNode("/idoc/topic[@name='Sample.Shapes.Solid.Ball']/@kind").Value);
+            // A folder given without a trailing separator gets the file inside it.
+            string plain = Repo.NewDir();
+            Repo.RunMain(typeof(IDoc), out r, "-c", Sample, "-o", plain);
+            Assert.True(File.Exists(Path.Combine(plain, "idoc.xml")));
         }
 
         [Theory]
@@ -44,10 +48,28 @@ namespace Tests.Rallevik
 
         static int Run(out string output, params string[] args)
         {
-            Environment.SetEnvironmentVariable("docteam_basedir", Repo.Path2("004_MicrosoftRallevikXGen", "docteam"));
+            return RunIn(Repo.Path2("004_MicrosoftRallevikXGen", "docteam"), out output, args);
+        }
+
+        static int RunIn(string docteam, out string output, params string[] args)
+        {
+            Environment.SetEnvironmentVariable("docteam_basedir", docteam);
             object r;
             output = Repo.RunMain(XGen, out r, args);
             return (int)r;
+        }
+
+        // A docteam folder whose stylesheet copies its input, with a build that names no stylesheet,
+        // and a manifest to copy whose summary has text around an element.
+        static string CopyingDocTeam()
+        {
+            string root = Repo.NewDir();
+            Directory.CreateDirectory(Path.Combine(root, "build", "tools", "xgen", "xslt"));
+            File.WriteAllText(Path.Combine(root, "build", "targets.xml"), "<builds><build name=\"plain\"><namespace>N</namespace></build></builds>");
+            File.WriteAllText(Path.Combine(root, "build", "tools", "xgen", "xslt", "xgen.xsl"), "<xsl:stylesheet version=\"1.0\" " +
+                "xmlns:xsl=\"http://www.w3.org/1999/XSL/Transform\"><xsl:template match=\"/\"><xsl:copy-of select=\".\"/></xsl:template></xsl:stylesheet>");
+            File.WriteAllText(Path.Combine(root, "manifest.xml"), "<xanxs><xanx id=\"N.A\" namespace=\"N\" file=\"A\"><summary>Adds <b>two</b> numbers.</summary></xanx></xanxs>");
+            return root;
         }
 
         static string[] Files(string dir)
@@ -81,6 +103,10 @@ namespace Tests.Rallevik
             Assert.Contains("Shapes/classes/Circle/Draw_IShape_SS.xml", Files(outDir));
             Assert.Contains("defaultNamespace=\"Sample.Shapes\"", File.ReadAllText(Path.Combine(outDir, "xgen.xml")));
             Assert.Contains("docteam/build/xslt/topic.xsl", File.ReadAllText(Path.Combine(outDir, "Solid", "Ball_.xml")));
+            // A build without a stylesheet of its own keeps the default one.
+            string team = CopyingDocTeam(), plain = Repo.NewDir();
+            Assert.Equal(0, RunIn(team, out o, "-c", Path.Combine(team, "manifest.xml"), "-o", plain, "-b", "plain"));
+            Assert.Contains("/xnasrc/main/private/ue/build/xslt/xna/xna.xsl", File.ReadAllText(Path.Combine(plain, "N", "A_.xml")));
         }
 
         [Fact]
@@ -93,6 +119,12 @@ namespace Tests.Rallevik
             doc.Load(Path.Combine(outDir, "xgen.xml"));
             Assert.Equal(10, doc.SelectNodes("/xanxs/xanx/summary").Count);
             Assert.Equal("", doc.DocumentElement.InnerText.Trim());
+            // Text on both sides of an element goes too.
+            string team = CopyingDocTeam(), mixed = Repo.NewDir();
+            Assert.Equal(0, RunIn(team, out o, "-c", Path.Combine(team, "manifest.xml"), "-o", mixed, "-d", "manifest"));
+            doc.Load(Path.Combine(mixed, "xgen.xml"));
+            Assert.NotNull(doc.SelectSingleNode("/xanxs/xanx/summary/b"));
+            Assert.Equal("", doc.DocumentElement.InnerText);
         }
 
         [Theory]
