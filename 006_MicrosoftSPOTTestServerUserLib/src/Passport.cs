@@ -63,12 +63,14 @@ namespace Microsoft.SPOT.Test.Server.UserLib
 
         public static string GenerateUsername()
         {
+            // The clock is read once, and each part has two digits, so the names of two seconds in a year differ.
+            DateTime now = DateTime.Now;
             string userName = "spotnet-"
-                + DateTime.Now.Month.ToString()
-                + DateTime.Now.Day.ToString()
-                + DateTime.Now.Hour.ToString()
-                + DateTime.Now.Minute.ToString()
-                + DateTime.Now.Second.ToString()
+                + now.Month.ToString("00")
+                + now.Day.ToString("00")
+                + now.Hour.ToString("00")
+                + now.Minute.ToString("00")
+                + now.Second.ToString("00")
                 + "@mail.example";
             return userName;
         }
