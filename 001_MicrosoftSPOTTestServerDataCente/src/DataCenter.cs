@@ -378,9 +378,9 @@ namespace Microsoft.SPOT.Test.Server.DataCenterCoreLib
 			{
 				case FRAME_STATUS.MISSING:
 					readStatus = FrameStreamStatus.MISSING_FRAME;
-					// A missing frame is skipped by advancing one number, so the next Read asks
-					// for the following frame.
-					numberPosition++;
+					// A missing frame is skipped by moving past the number the relayer reports, so
+					// the next Read asks for the following frame, after a time seek too.
+					numberPosition = frame.frameNumber + 1;
 					break;
 				
 				case FRAME_STATUS.GOOD:
@@ -556,8 +556,7 @@ namespace Microsoft.SPOT.Test.Server.DataCenterCoreLib
 
 		public event OnFrameEventHandler OnFrame
 		{
-			// Starts the worker before adding the handler, and only when no worker thread is
-			// alive.
+			// Starts the worker, or keeps a stopping one running, before adding the handler.
 			add { AddHandler(); onFrame += value; }
 			remove { onFrame -= value; RemoveHandler(); }
 		}
@@ -570,7 +569,9 @@ namespace Microsoft.SPOT.Test.Server.DataCenterCoreLib
 
 		private void AddHandler()
 		{
+			// A worker that is stopping but has not yet exited is kept running.
 			if( !IsAlive ) Start();
+			else Run = true;
 		}
 
 		private void RemoveHandler()
@@ -796,7 +797,7 @@ namespace Microsoft.SPOT.Test.Server.DataCenterCoreLib
 									// Stop cannot take effect.
 									for( int i=0; i<3; i++ )
 									{
-										if( onFrame != null ) InternalOnFrame( GetBadFrame() );
+										if( onFrame != null || onFrame2 != null ) InternalOnFrame( GetBadFrame() );
 										Thread.Sleep( new TimeSpan ( 0, 0, 15 ));
 									}
 								}
@@ -868,7 +869,7 @@ namespace Microsoft.SPOT.Test.Server.DataCenterCoreLib
 						{
 							for( int i=0; i<3; i++ )
 							{
-								if( onFrame != null ) onFrame( GetBadFrame() );
+								if( onFrame != null || onFrame2 != null ) InternalOnFrame( GetBadFrame() );
 								Thread.Sleep( new TimeSpan ( 0, 0, 15 ));
 							}
 						}

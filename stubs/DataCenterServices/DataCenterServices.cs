@@ -185,8 +185,19 @@ namespace DataCenterServices
                         break;
                     case "GetFrameFromDateTime":
                         DateTime t = Time(Arg(call, "frameTime"));
-                        Frame(w, ns, op, station, 0, fs2 => t < Time(fs2[0].GetAttribute("time")) ? "TOO_OLD" : null,
-                              fs2 => fs2.FirstOrDefault(f => Time(f.GetAttribute("time")) >= t));
+                        // The first frame at or after t; missing frames keep evenly spaced times
+                        // between their neighbours, and one of them is reported MISSING.
+                        XmlElement before = station == null ? null : Children(station, "frame").LastOrDefault(f => Time(f.GetAttribute("time")) < t);
+                        XmlElement after = station == null ? null : Children(station, "frame").FirstOrDefault(f => Time(f.GetAttribute("time")) >= t);
+                        uint missing = 0;
+                        if (before != null && after != null)
+                        {
+                            double step = (Time(after.GetAttribute("time")) - Time(before.GetAttribute("time"))).TotalSeconds / (Number(after) - Number(before));
+                            uint next = Number(before) + (uint)Math.Ceiling((t - Time(before.GetAttribute("time"))).TotalSeconds / step);
+                            if (next < Number(after)) missing = next;
+                        }
+                        Frame(w, ns, op, station, missing, fs2 => t < Time(fs2[0].GetAttribute("time")) ? "TOO_OLD" : null,
+                              fs2 => missing != 0 ? null : fs2.FirstOrDefault(f => Time(f.GetAttribute("time")) >= t));
                         break;
                     case "GetSyncFrame":
                         Frame(w, ns, op, station, 0, fs2 => null, fs2 => fs2[fs2.Count - 1]);

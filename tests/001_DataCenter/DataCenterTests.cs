@@ -99,6 +99,11 @@ namespace Tests.DataCenter001
             fs.Read();
             Assert.Equal(FrameStreamStatus.MISSING_FRAME, fs.ReadStatus);
             Assert.Equal("weather 4", System.Text.Encoding.UTF8.GetString(fs.Read()));
+            // Frame 102 is missing; reading goes on after it, not after the last number read.
+            fs.Seek(new DateTime(2026, 12, 1, 10, 0, 20, DateTimeKind.Utc).ToLocalTime());
+            fs.Read();
+            Assert.Equal(FrameStreamStatus.MISSING_FRAME, fs.ReadStatus);
+            Assert.Equal("weather 4", System.Text.Encoding.UTF8.GetString(fs.Read()));
             fs.Seek(new DateTime(2026, 12, 1, 10, 0, 5, DateTimeKind.Utc).ToLocalTime());
             Assert.Equal("weather 2", System.Text.Encoding.UTF8.GetString(fs.Read()));
             fs.Seek(104u);
@@ -132,6 +137,10 @@ namespace Tests.DataCenter001
                 Assert.True(frames.TryTake(out b, 5000));
                 Assert.Equal("KAAA:news 1", a);
                 Assert.Equal("1:news 1", b);
+                // Every handler removed and one added again at once: the worker goes on.
+                st.OnFrame -= h1;
+                st.OnFrame2 -= h2;
+                st.OnFrame2 += h2;
                 // The station leaves the relayer: the next poll finds no station.
                 File.WriteAllText(standIn.DataFile, File.ReadAllText(standIn.DataFile).Replace("callsign=\"KAAA\"", "callsign=\"KAAB\""));
                 StationStatus got;
