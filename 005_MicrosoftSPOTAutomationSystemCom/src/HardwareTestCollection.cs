@@ -65,7 +65,7 @@ namespace Microsoft.SPOT.Automation.System.Common
         {
             StringWriter html = new StringWriter();
             html.WriteLine("<html><body><span style=\"font-family: Tahoma\">");
-            html.WriteLine("<strong>BRANCH_BRANCH<strong><br />");
+            html.WriteLine("<strong>BRANCH_BRANCH</strong><br />");
             html.WriteLine("Build <a href=\"{0}\">{1}</a><br />",
                     "HERE_HERE", 11111);
             html.WriteLine("Overall&nbsp;Result&nbsp;-&nbsp;<span style=\"font-size: 14pt; color: {0}\">{1}</span><br /><br />", "#009900", "TESTPASS");
@@ -81,12 +81,14 @@ namespace Microsoft.SPOT.Automation.System.Common
             // instead.
             string message = string.Format("BUILDMAIL: Hardware Test ({0}, {1}) - {2}", "HERE_HERE", 11111, "TESTPASS");
 
-            SmtpClient sc = new SmtpClient("smtphost");
-            MailMessage msg = new MailMessage("lab.sender@mail.example", "test.owner@mail.example", "HardwareTestPass", html.GetStringBuilder().ToString());
-            msg.IsBodyHtml = true;
-            // Authenticates to the SMTP host as the account the process runs under.
-            sc.Credentials = CredentialCache.DefaultNetworkCredentials;
-            sc.Send(msg);
+            using (SmtpClient sc = new SmtpClient("smtphost"))
+            using (MailMessage msg = new MailMessage("lab.sender@mail.example", "test.owner@mail.example", "HardwareTestPass", html.GetStringBuilder().ToString()))
+            {
+                msg.IsBodyHtml = true;
+                // Authenticates to the SMTP host as the account the process runs under.
+                sc.Credentials = CredentialCache.DefaultNetworkCredentials;
+                sc.Send(msg);
+            }
         }
 
         #endregion

@@ -40,7 +40,8 @@ namespace Microsoft.SPOT.Automation.System.Common
             WellKnownClientTypeEntry serviceControllerUrl = new 
                 WellKnownClientTypeEntry(typeof(IServiceController), 
                 String.Format("http://{0}:{1}/ServiceController.soap",
-                serviceControllerIp,
+                // Without an IPv4 address the host name itself is used.
+                (object)serviceControllerIp ?? serviceControllerHost,
                 (String)ProjectLoader.MainProject.GetEvaluatedProperty("ServiceControllerPort")));
 
             // Activator.GetObject only creates the proxy; the network is reached when a method is

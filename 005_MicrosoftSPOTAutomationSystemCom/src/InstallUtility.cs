@@ -160,8 +160,9 @@ namespace Microsoft.SPOT.Automation.System.Common
         internal static string InstallImage(string filePath, string transport, string devicePrefix, string deviceName, bool isProfilerRun, string prodVersion)
         {
             // Any assembly that normal probing in this domain cannot find is handed to
-            // LoadComponentAssembly; the handler is added again on every call and is not removed
-            // here.
+            // LoadComponentAssembly; the handler is removed first, so repeated calls keep a single
+            // one.
+            AppDomain.CurrentDomain.AssemblyResolve -= new ResolveEventHandler(InstallUtility.LoadComponentAssembly);
             AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(InstallUtility.LoadComponentAssembly);
             AppDomainSetup setup = new AppDomainSetup();
             // With shadow copying, the new domain loads copies of assemblies, so the files on disk
@@ -319,6 +320,7 @@ namespace Microsoft.SPOT.Automation.System.Common
             m_toolsPath = Path.Combine((string)installDir.GetValue("InstallRoot"), "tools") + Path.DirectorySeparatorChar;
             m_pathToMFDeploy = m_toolsPath + "MFDeployEngine.dll";
             m_testToolsPath = Path.Combine((string)installDir.GetValue("InstallRoot"), "Tests", "Tools") + Path.DirectorySeparatorChar;
+            installDir.Close();
         }
 
         internal static string DeviceName

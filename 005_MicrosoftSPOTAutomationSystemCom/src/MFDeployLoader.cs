@@ -47,6 +47,8 @@ namespace Microsoft.SPOT.Automation.System.Common
         {
                 // When normal probing fails, the runtime resolves the engine's dependent
                 // assemblies through InstallUtility.LoadComponentAssembly.
+                // The handler is removed first, so repeated installs keep a single one.
+                AppDomain.CurrentDomain.AssemblyResolve -= new ResolveEventHandler(InstallUtility.LoadComponentAssembly);
                 AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(InstallUtility.LoadComponentAssembly);
                 // Must come first, because every following helper reads the static type fields
                 // that this call sets.
@@ -65,73 +67,78 @@ namespace Microsoft.SPOT.Automation.System.Common
                 //USB PID/VID is encapsulated in the connect logic within MFDeploy.exe
                 ConnectToDevice(deviceName, transport);
 
-                //Check for the need to power reset the MFPowerController due to an interrupted MFDeploy run
-                string ping = CheckForPowerReset();
-
-                //If the device is in tinyclr mode, erase the application...ignore exceptions
-                Type t2;
-                MethodInfo methodInfo2;
-                object val2;
-                // Only a response that is exactly "tinyclr" after lower-casing takes the erase
-                // path; any other response skips straight to deployment.
-                switch (ping)
+                try
                 {
-                    case "tinyclr":
-                        t2 = m_mfDeviceType;
-                        methodInfo2 = t2.GetMethod("Erase");
-                        try
-                        {
-                            // Erase is invoked with a single argument set to null; a failure here
-                            // is logged and ignored.
-                            val2 = methodInfo2.Invoke(m_mfDevice, new object[1]);
-                            LogUtil.WriteInformation(LogFactory.GetLog("Deploy Image to Device"), "Successfully erased the application sector on the device");
-                        }
-                        catch (Exception e)
-                        {
-                            LogUtil.WriteInformation(LogFactory.GetLog("Deploy Image to Device"), "An exception was thrown when erasing the application sector: " + e.Message);
-                        }
+                    //Check for the need to power reset the MFPowerController due to an interrupted MFDeploy run
+                    string ping = CheckForPowerReset();
+
+                    //If the device is in tinyclr mode, erase the application...ignore exceptions
+                    Type t2;
+                    MethodInfo methodInfo2;
+                    object val2;
+                    // Only a response that is exactly "tinyclr" after lower-casing takes the erase
+                    // path; any other response skips straight to deployment.
+                    switch (ping)
+                    {
+                        case "tinyclr":
+                            t2 = m_mfDeviceType;
+                            methodInfo2 = t2.GetMethod("Erase");
+                            try
+                            {
+                                // Erase is invoked with a single argument set to null; a failure here
+                                // is logged and ignored.
+                                val2 = methodInfo2.Invoke(m_mfDevice, new object[1]);
+                                LogUtil.WriteInformation(LogFactory.GetLog("Deploy Image to Device"), "Successfully erased the application sector on the device");
+                            }
+                            catch (Exception e)
+                            {
+                                LogUtil.WriteInformation(LogFactory.GetLog("Deploy Image to Device"), "An exception was thrown when erasing the application sector: " + e.Message);
+                            }
                         
-                        //Check for the need to power reset the MFPowerController due to an interrupted MFDeploy run
-                        ping = CheckForPowerReset();
+                            //Check for the need to power reset the MFPowerController due to an interrupted MFDeploy run
+                            ping = CheckForPowerReset();
 
-                        //If the connect logic couldn't find the device...reset MFPowerController only once (workaround possible product bug)
-                        if(string.Equals(ping.ToLower(), "noconnection"))
-                        {
-                            LogUtil.WriteInformation(LogFactory.GetLog("Deploy Image to Device"), "Attempting a direct power reset since the device ping resulted in noconnecton");
-                            MFPowerController.Reset();
-                        }
+                            //If the connect logic couldn't find the device...reset MFPowerController only once (workaround possible product bug)
+                            if(string.Equals(ping.ToLower(), "noconnection"))
+                            {
+                                LogUtil.WriteInformation(LogFactory.GetLog("Deploy Image to Device"), "Attempting a direct power reset since the device ping resulted in noconnecton");
+                                MFPowerController.Reset();
+                            }
 
-                        int count = 0;
-                        // Runs at most once. It asks the device to switch to TinyBooter when it is
-                        // not already there and logs the ping that follows.
-                        if ((!string.Equals("tinybooter", ping)) && (count++ < 10))
-                        {
-                            Type mfDevice = m_mfDeviceType;
-                            MethodInfo connectToTinyBootMethod = mfDevice.GetMethod("ConnectToTinyBooter");
-                            connectToTinyBootMethod.Invoke(m_mfDevice, null);
-                            ping = PingDevice().ToString();
-                            LogUtil.WriteInformation(LogFactory.GetLog("Deploy Image to Device"), "Ping Device Response after attempting a connect to tinybooter: " + ping);
-                        }
+                            int count = 0;
+                            // Runs at most once. It asks the device to switch to TinyBooter when it is
+                            // not already there and logs the ping that follows.
+                            if ((!string.Equals("tinybooter", ping)) && (count++ < 10))
+                            {
+                                Type mfDevice = m_mfDeviceType;
+                                MethodInfo connectToTinyBootMethod = mfDevice.GetMethod("ConnectToTinyBooter");
+                                connectToTinyBootMethod.Invoke(m_mfDevice, null);
+                                ping = PingDevice().ToString();
+                                LogUtil.WriteInformation(LogFactory.GetLog("Deploy Image to Device"), "Ping Device Response after attempting a connect to tinybooter: " + ping);
+                            }
 
-                        break;
-                    default:
-                        break;
+                            break;
+                        default:
+                            break;
+                    }
+
+                    LogUtil.WriteInformation(LogFactory.GetLog("Deploy Image to Device"), "Calling DeployImage()");
+                    // Deploys the dat image and then the flash image from the folder at filePath, and
+                    // throws if either still fails after three attempts.
+                    DeployImage(m_mfDeviceType, filePath, m_mfDevice, isProfilerRun);
+
+                    LogUtil.WriteInformation(LogFactory.GetLog("Deploy Image to Device"), "Calling UpdateDeviceName() to set device name to " + newDeviceName);
+                    // The rename step may reboot or power-reset the device, and it reads the name
+                    // again afterwards, because the name the device enumerates under changes.
+                    deviceName = UpdateDeviceName(devicePrefix, transport, newDeviceName);
                 }
-
-                LogUtil.WriteInformation(LogFactory.GetLog("Deploy Image to Device"), "Calling DeployImage()");
-                // Deploys the dat image and then the flash image from the folder at filePath, and
-                // throws if either still fails after three attempts.
-                DeployImage(m_mfDeviceType, filePath, m_mfDevice, isProfilerRun);
-
-                LogUtil.WriteInformation(LogFactory.GetLog("Deploy Image to Device"), "Calling UpdateDeviceName() to set device name to " + newDeviceName);
-                // The rename step may reboot or power-reset the device, and it reads the name
-                // again afterwards, because the name the device enumerates under changes.
-                deviceName = UpdateDeviceName(devicePrefix, transport, newDeviceName);
-
-                LogUtil.WriteInformation(LogFactory.GetLog("Deploy Image to Device"), "Calling DisconnectDevice() to disconnect the device: " + deviceName);
-                // Disposes the device object. Failures are only logged, so the new name is still
-                // returned.
-                DisconnectDevice();
+                finally
+                {
+                    LogUtil.WriteInformation(LogFactory.GetLog("Deploy Image to Device"), "Calling DisconnectDevice() to disconnect the device: " + deviceName);
+                    // Disposes the device object, also when a step above throws. Failures are only
+                    // logged, so the new name is still returned.
+                    DisconnectDevice();
+                }
 
                 return deviceName.ToString();            
         }
@@ -371,6 +378,8 @@ namespace Microsoft.SPOT.Automation.System.Common
                     LogUtil.WriteInformation(LogFactory.GetLog("Automation Machine Setup"), "ReflectionTypeLoadException: " + errMessage);
                     if (!errMessage.Contains("flashsectordata"))
                         throw reflectionException;
+                    // The types that did load are used; the ones that failed are null in the list.
+                    types = Array.FindAll(reflectionException.Types, t => t != null);
                 }
                 else
                 {

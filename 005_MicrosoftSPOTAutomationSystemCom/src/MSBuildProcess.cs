@@ -147,10 +147,12 @@ namespace Microsoft.SPOT.Automation.System.Common
 
             // The setenv.cmd script is taken from the branch folder below the working directory
             String cmdDir = Path.Combine(m_WorkingDirectory, m_Branch);
-            // The result looks like "/c D:\src\main\setenv.cmd&call <engine> /nologo x.proj". With
-            // "&", the call runs after setenv in the same cmd session, so it sees the environment
-            // setenv set, whatever setenv returned. No path is quoted, so none may contain spaces.
-            String arg = String.Format("/c {0}&call {1} /nologo {2}", Path.Combine(cmdDir, "setenv.cmd"), ProjectLoader.EnginePath, m_Project);
+            // The result looks like "/c D:\src\main\setenv.cmd&call <engine> /nologo x.proj", with the
+            // quoted compiler environment script and "&&" in front once TargetVisualStudio is set.
+            // With "&", the call runs after setenv in the same cmd session, so it sees the
+            // environment setenv set, whatever setenv returned. No other path is quoted, so none
+            // may contain spaces.
+            String arg = String.Format("/c {0}{1}&call {2} /nologo {3}", libPath, Path.Combine(cmdDir, "setenv.cmd"), ProjectLoader.EnginePath, m_Project);
 
             foreach (KeyValuePair<String, String> property in m_Properties)
             {
@@ -213,6 +215,7 @@ namespace Microsoft.SPOT.Automation.System.Common
             // blow out the existing process instance and make a new one
             // There was a problem where subsequent runs would fail, possibly due
             // to the process object reporting that it was still running even thought it had exited
+            m_Process.Dispose();
             m_Process = new Process();
 
             return exitCode;

@@ -77,8 +77,9 @@ namespace Microsoft.SPOT.Automation.System.Common
             // wait half hour for the build to complete
             if (!p.WaitForExit(30 * 60 * 1000))
             {
-                // The wait is 30 * 60 * 1000 = 1,800,000 ms. No exit within that time gives
-                // Timeout, exit code 0 gives Pass and any other exit code gives Fail.
+                // The wait is 30 * 60 * 1000 = 1,800,000 ms. No exit within that time stops the
+                // build and gives Timeout, exit code 0 gives Pass and any other exit code gives Fail.
+                p.Kill();
                 m_EventArgs.Result = "Timeout";
             }
             else
@@ -87,6 +88,7 @@ namespace Microsoft.SPOT.Automation.System.Common
             }
             m_EventArgs.EndTime = DateTime.Now;
             m_EventArgs.Duration = m_EventArgs.EndTime.Subtract(m_EventArgs.StartTime);
+            p.Dispose();
 
             try
             {

@@ -97,12 +97,12 @@ namespace Microsoft.SPOT.Automation.System.Common
         {
             StringWriter writer = new StringWriter();
             writer.WriteLine("<html><body><span style=\"font-family: Tahoma\">");
-            // The branch and build number come from the first build, so SendResults needs at least
-            // one build.
-            writer.WriteLine("<strong>" + m_Builds[0].Results.Branch.ToUpper() + "</strong><br />");
+            // The branch, build number and drop come from the run, so a run without builds is
+            // mailed too.
+            writer.WriteLine("<strong>" + m_Collection.Branch.ToUpper() + "</strong><br />");
             writer.WriteLine("Build <a href=\"{0}\">{1}</a><br />", 
-                              m_Builds[0].Results.DropRoot, 
-                              m_Builds[0].Results.BuildNumber);                             
+                              m_Collection.Drop, 
+                              m_Collection.BuildNumber);                             
             // The overall result is green only for Pass, red for Errors.
             writer.WriteLine("Overall&nbsp;Result&nbsp;-&nbsp;<span style=\"font-size: 14pt; color: {0}\">{1}</span><br /><br />",
                               m_Collection.Result == BuildResult.Pass ? "#009900" : "#990000",
@@ -117,8 +117,8 @@ namespace Microsoft.SPOT.Automation.System.Common
             writer.WriteLine("</table></span></body></html>");
 
             String subject = String.Format("BUILDMAIL: Porting Kit Build ({0}, {1}) - {2}",
-                                             m_Builds[0].Results.Branch.ToUpper(),
-                                             m_Builds[0].Results.BuildNumber,
+                                             m_Collection.Branch.ToUpper(),
+                                             m_Collection.BuildNumber,
                                              m_Collection.Result);
 
             // Mail goes through the SMTP host named smtphost, using the network credentials of the

@@ -61,6 +61,8 @@ namespace Microsoft.SPOT.Automation.System.Common
         {
             // The resolver is hooked up before LoadAssembly, so any dependency of RunTests.exe
             // that default probing cannot find is handed to InstallUtility.LoadComponentAssembly.
+            // It is removed first, so repeated runs keep a single handler.
+            AppDomain.CurrentDomain.AssemblyResolve -= new ResolveEventHandler(InstallUtility.LoadComponentAssembly);
             AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(InstallUtility.LoadComponentAssembly);
 
             if (null == m_toolsPath)

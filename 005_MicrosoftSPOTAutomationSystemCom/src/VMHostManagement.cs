@@ -23,19 +23,19 @@ namespace Microsoft.SPOT.Automation.System.Common
     {
         #region AutomationTask
         /// <summary>
-        /// Resets the machines one after the other and always returns true, because ResetVM logs
-        /// its own failures instead of throwing.
+        /// Resets the machines one after the other and returns false when either reset failed;
+        /// ResetVM logs its own failures instead of throwing.
         /// </summary>
         public bool Execute(AutomationTaskArgs taskArgs)
         {
             // The second reset starts only after this one has finished or failed, since ResetVM
             // blocks while it polls state and jobs.
-            ResetVM("MFWBVT07");
-            ResetVM("MFWBVT08");
+            bool reset = ResetVM("MFWBVT07");
+            reset &= ResetVM("MFWBVT08");
             // Waits a further 30 seconds after the last start request before the task reports
             // completion.
             Thread.Sleep(30000);
-            return true;
+            return reset;
         }
         #endregion
 
@@ -61,10 +61,10 @@ namespace Microsoft.SPOT.Automation.System.Common
         /// Reset a VM given a subnet name and vm name.  Have to have VM's setup in a specific way.
         /// </summary>
         /// <param name="server">Display name of the virtual machine to reset.</param>
-        private void ResetVM(string server)
+        private bool ResetVM(string server)
         {
             // Any exception below, including a failed lookup in GetWMIObjectQuery, ends this reset
-            // and is only logged, so Execute goes on to the next machine.
+            // with false and is logged, so Execute goes on to the next machine.
             try
             {
                 // Get virtual machine
@@ -96,7 +96,7 @@ namespace Microsoft.SPOT.Automation.System.Common
                 }
                 // Create a snapshot
                 if(!InvokeMethod(moVirtSysMgtServ, "CreateVirtualSystemSnapshot", new KVP("SourceSystem", vm)))
-                    return;
+                    return false;
 
                 // Start the VM
                 LogUtil.WriteInformation(LogFactory.GetLog("VMHostManagement"), string.Format("Starting {0}...", server));
@@ -112,10 +112,12 @@ namespace Microsoft.SPOT.Automation.System.Common
                 // Waits for EnabledState 2 (running) so that Execute does not return before the
                 // machine is up.
                 MonitorVM(server, 2);
+                return true;
             }
             catch (Exception ex)
             {
                 LogUtil.WriteError(LogFactory.GetLog("VMHostManagement"), "Unexpected Error in ResetVM", ex);
+                return false;
             }
         }
 
@@ -229,6 +231,8 @@ namespace Microsoft.SPOT.Automation.System.Common
             if (moCollection.Count == 1)
                 foreach (ManagementObject mo_temporary in moCollection)
                     mo = mo_temporary;
+            moCollection.Dispose();
+            moSearcher.Dispose();
 
             if (mo == null)
                 throw new Exception(string.Format("Query string found no management object - Query: {0}", query));

@@ -277,8 +277,8 @@ namespace Microsoft.SPOT.Automation.System.Common
 
             // Fixed once from the location paths: the install log goes to the local build-number
             // folder, and the product is installed into InstallDirectory with ADDLOCAL=ALL.
-            this.m_InstallArgs = String.Format("/lvx {0} ADDLOCAL=ALL INSTALLDIR={1} PIDKEY=XXXXX-XXXXX-XXXXX-XXXXX-XXXXX", m_Locations.LocalPortingKitMsiInstallLogPath, m_Locations.InstallDirectory);
-            this.m_UninstallArgs = "/lvx " + m_Locations.LocalPortingKitMsiUninstallLogPath;
+            this.m_InstallArgs = String.Format("/lvx \"{0}\" ADDLOCAL=ALL INSTALLDIR=\"{1}\" PIDKEY=XXXXX-XXXXX-XXXXX-XXXXX-XXXXX", m_Locations.LocalPortingKitMsiInstallLogPath, m_Locations.InstallDirectory);
+            this.m_UninstallArgs = "/lvx \"" + m_Locations.LocalPortingKitMsiUninstallLogPath + "\"";
         }
 
         public bool Install()

@@ -1,6 +1,6 @@
 /*
- * Stand-in for cmd.exe: runs "/c A&call B args [>> file]" — each command in turn, in one
- * environment. A .cmd script is read line by line: "set N=V" sets a variable, "echo" prints,
+ * Stand-in for cmd.exe: runs "/c A&call B args [>> file]" (or "A&&B&...") — each command in turn,
+ * in one environment. A .cmd or .bat script is read line by line: "set N=V" sets a variable, "echo" prints,
  * "@echo off" and "rem" are skipped, anything else is a command. msbuild.exe is the running
  * framework's build engine. The exit code is the last command's.
  */
@@ -24,7 +24,7 @@ static class Cmd
             return 1;
         }
         int exitCode = 0;
-        foreach (string command in m.Groups[1].Value.Split('&'))
+        foreach (string command in m.Groups[1].Value.Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
         {
             exitCode = Execute(command.Trim(), null);
         }
@@ -51,7 +51,7 @@ static class Cmd
         output = output ?? Console.Out;
         string[] words = command.Split(new[] { ' ' }, 2);
         string program = words[0], arguments = words.Length > 1 ? words[1] : "";
-        if (program.EndsWith(".cmd", StringComparison.OrdinalIgnoreCase))
+        if (program.EndsWith(".cmd", StringComparison.OrdinalIgnoreCase) || program.EndsWith(".bat", StringComparison.OrdinalIgnoreCase))
         {
             return Script(program);
         }

@@ -188,6 +188,23 @@ namespace Tests.Automation005
         }
 
         [Fact]
+        public void MSBuildProcessRunsTheBuildInTheTargetVisualStudioEnvironment()
+        {
+            string root = Repo.NewDir();
+            Directory.CreateDirectory(Path.Combine(root, "main"));
+            File.WriteAllText(Path.Combine(root, "main", "setenv.cmd"), "set BRANCHENV=main");
+            // The settings name vcvarsall2010.bat, found in the working folder.
+            File.WriteAllText(Path.Combine(root, "vcvarsall2010.bat"), "set VCENV=vs2010");
+            File.WriteAllText(Path.Combine(root, "x.proj"), "<Project xmlns=\"http://schemas.microsoft.com/developer/msbuild/2003\">" +
+                "<Target Name=\"Show\"><Message Importance=\"high\" Text=\"env $(VCENV) $(BRANCHENV)\"/></Target></Project>");
+            Environment.SetEnvironmentVariable("PATH", Lab.Tools + ":" + Environment.GetEnvironmentVariable("PATH"));
+            var build = new Microsoft.SPOT.Automation.System.Common.MSBuildProcess { WorkingDirectory = root, Branch = "main", Project = "x.proj", Target = "Show" };
+            build.TargetVisualStudio = "2010";
+            Assert.Equal(0, build.Build());
+            Assert.Contains("env vs2010 main", build.StandardOutput.ToString());
+        }
+
+        [Fact]
         public void ServiceUpdateHandsTheControllerToTheUpdater()
         {
             string source = Repo.NewDir(), symbols = Guid.NewGuid().ToString("N");

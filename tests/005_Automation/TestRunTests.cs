@@ -45,7 +45,7 @@ namespace Tests.Automation005
             }
         }
 
-        static void Copy(string from, string to)
+        public static void Copy(string from, string to)
         {
             Directory.CreateDirectory(to);
             foreach (string file in Directory.GetFiles(from)) File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
@@ -186,6 +186,29 @@ namespace Tests.Automation005
                 Assert.Contains("Attempt #3 to install the flash image.", run.Log);
                 Assert.Contains("Image or signature missing", run.Log);
                 Assert.False(new SQLLogger().TestLogs.Any(r => r.BuildNumber == build));
+            }
+        }
+
+        [Fact]
+        public void EngineTypesThatFailToLoadAreLeftOut()
+        {
+            // The engine has a type whose base class lies in FlashSectorData.dll, which the SDK lacks.
+            string root = Repo.NewDir(), lib = Repo.NewDir();
+            Directory.CreateDirectory(Path.Combine(root, "tools"));
+            Bench.Copy(Repo.Path2("stubs", "sdk", "Tests"), Path.Combine(root, "Tests"));
+            File.WriteAllText(Path.Combine(lib, "a.cs"), "public class FlashSectorData { }");
+            File.WriteAllText(Path.Combine(lib, "b.cs"), "public class FlashSectorDataReader : FlashSectorData { }");
+            Process.Start(new ProcessStartInfo("mcs", "-target:library -out:" + lib + "/FlashSectorData.dll " + lib + "/a.cs") { UseShellExecute = false }).WaitForExit();
+            Process.Start(new ProcessStartInfo("mcs", "-target:library -r:" + lib + "/FlashSectorData.dll -out:" + root + "/tools/MFDeployEngine.dll " +
+                Repo.Path2("stubs", "MFDeployEngine", "MFDeployEngine.cs") + " " + lib + "/b.cs") { UseShellExecute = false }).WaitForExit();
+            Bench.SetInstallRoot("9.8", root);
+            using (var bench = new Bench("imxs", "0001234", "TinyCLR"))
+            {
+                bench.Settings["ProductVersion"] = "9.8";
+                var run = bench.Run(lab, "AutomationRunTaskForFreeScale", NewBuild());
+                Assert.Contains("ReflectionTypeLoadException: ", run.Log);
+                Assert.Contains("returned True", run.Output);
+                Assert.Equal("MFLab-FreescaleDevice", bench.Device(0, "name"));
             }
         }
 
