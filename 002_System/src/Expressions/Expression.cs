@@ -103,9 +103,9 @@ namespace System.Expressions {
             Type declaringType = mi.DeclaringType;
             // a property could be non public so we have to search all.
             PropertyInfo[] properties = declaringType.GetProperties(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
-            foreach (PropertyInfo property2 in properties) {
-                if (property2.CanRead && property2.GetGetMethod(true) == mi) {
-                    return property2;
+            foreach (PropertyInfo candidate in properties) {
+                if (candidate.CanRead && candidate.GetGetMethod(true) == mi) {
+                    return candidate;
                 }
             }
             throw new Exception("The method '" + mi.DeclaringType + "." + mi.Name + "' is not a property get accessor");
@@ -117,8 +117,8 @@ namespace System.Expressions {
         /// example a derived type inheriting the property.
         /// </summary>
         static PropertyInfo GetProperty(Type type, RuntimeMethodHandle property) {
-            PropertyInfo mi = GetProperty(property);
-            return type.GetProperty(mi.Name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+            PropertyInfo pi = GetProperty(property);
+            return type.GetProperty(pi.Name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
         }
 
         public static Binding Bind(RuntimeMethodHandle property, Expression expr) {
