@@ -188,7 +188,7 @@ namespace Microsoft.Rallevik.XGen
          
 
          // create transformer reader and writer classes
-         XsltSettings xsetttings = new XsltSettings(true, true);
+         XsltSettings settings = new XsltSettings(true, true);
          XslCompiledTransform xslt = new XslCompiledTransform();
          XmlUrlResolver resolver = new XmlUrlResolver();
          // The resolver fetches imported or included stylesheet resources using the current user's
@@ -196,7 +196,7 @@ namespace Microsoft.Rallevik.XGen
          resolver.Credentials = System.Net.CredentialCache.DefaultCredentials;
 
          // load the style sheet.
-         xslt.Load(Path.Combine(g_Xna1Dir, "build", "tools", "xgen", "xslt", "xgen.xsl"), xsetttings, resolver);
+         xslt.Load(Path.Combine(g_Xna1Dir, "build", "tools", "xgen", "xslt", "xgen.xsl"), settings, resolver);
 
          // create the output stream
          StreamWriter results = new StreamWriter(Path.Combine(sOutDir, "xgen.xml"), false, Encoding.GetEncoding("utf-8"));
