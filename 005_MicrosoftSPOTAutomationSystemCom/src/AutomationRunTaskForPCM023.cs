@@ -18,7 +18,7 @@ namespace Microsoft.SPOT.Automation.System.Common
         bool AutomationTask.Execute(AutomationTaskArgs taskArgs)
         {
             SetupAutomationRunMachine machine = new SetupAutomationRunMachine();
-            BuildEventArgs buildArgs = (BuildEventArgs)machine.Init(taskArgs);
+            BuildEventArgs buildArgs = machine.Init(taskArgs);
             if (null == buildArgs)
             {
                 //invalid automation args.

@@ -17,9 +17,7 @@ namespace Microsoft.SPOT.Automation.System.Common
         bool AutomationTask.Execute(AutomationTaskArgs taskArgs)
         {
             SetupAutomationRunMachine machine = new SetupAutomationRunMachine();
-            // The direct cast throws if Init returns a non-null object that is not a
-            // BuildEventArgs.
-            BuildEventArgs buildArgs = (BuildEventArgs)machine.Init(taskArgs);
+            BuildEventArgs buildArgs = machine.Init(taskArgs);
             if (null == buildArgs)
             {
                 //invalid automation args.

@@ -14,12 +14,12 @@ namespace Microsoft.SPOT.Automation.System.Common
     {
         public static IServiceController GetServiceController()
         {
-            String serviceControllerHost = (String)ProjectLoader.MainProject.GetEvaluatedProperty("ServiceControllerHost");
+            String serviceControllerHost = ProjectLoader.MainProject.GetEvaluatedProperty("ServiceControllerHost");
             IPAddress serviceControllerIp = null;
 
             if (serviceControllerHost.ToUpper() == Environment.MachineName.ToUpper())
             {
-                serviceControllerIp = IPAddress.Parse("127.0.0.1");
+                serviceControllerIp = IPAddress.Loopback;
             }
             else
             {
@@ -42,7 +42,7 @@ namespace Microsoft.SPOT.Automation.System.Common
                 String.Format("http://{0}:{1}/ServiceController.soap",
                 // Without an IPv4 address the host name itself is used.
                 (object)serviceControllerIp ?? serviceControllerHost,
-                (String)ProjectLoader.MainProject.GetEvaluatedProperty("ServiceControllerPort")));
+                ProjectLoader.MainProject.GetEvaluatedProperty("ServiceControllerPort")));
 
             // Activator.GetObject only creates the proxy; the network is reached when a method is
             // called on it, so connection errors surface at the caller.

@@ -56,8 +56,8 @@ namespace Microsoft.SPOT.Automation.System.Common
             
             // Root and Share come from the loaded MSBuild project, not from the XML; Root is
             // required.
-            m_Root = (String)ProjectLoader.MainProject.GetEvaluatedProperty("PortingKitBuildRoot");
-            m_Share = (String)ProjectLoader.MainProject.GetEvaluatedProperty("PortingKitShareName");
+            m_Root = ProjectLoader.MainProject.GetEvaluatedProperty("PortingKitBuildRoot");
+            m_Share = ProjectLoader.MainProject.GetEvaluatedProperty("PortingKitShareName");
 
             if (String.IsNullOrEmpty(m_Root))
             {
