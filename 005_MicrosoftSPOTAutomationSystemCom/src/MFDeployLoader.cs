@@ -73,21 +73,17 @@ namespace Microsoft.SPOT.Automation.System.Common
                     string ping = CheckForPowerReset();
 
                     //If the device is in tinyclr mode, erase the application...ignore exceptions
-                    Type t2;
-                    MethodInfo methodInfo2;
-                    object val2;
                     // Only a response that is exactly "tinyclr" after lower-casing takes the erase
                     // path; any other response skips straight to deployment.
                     switch (ping)
                     {
                         case "tinyclr":
-                            t2 = m_mfDeviceType;
-                            methodInfo2 = t2.GetMethod("Erase");
+                            MethodInfo erase = m_mfDeviceType.GetMethod("Erase");
                             try
                             {
                                 // Erase is invoked with a single argument set to null; a failure here
                                 // is logged and ignored.
-                                val2 = methodInfo2.Invoke(m_mfDevice, new object[1]);
+                                erase.Invoke(m_mfDevice, new object[1]);
                                 LogUtil.WriteInformation(LogFactory.GetLog("Deploy Image to Device"), "Successfully erased the application sector on the device");
                             }
                             catch (Exception e)
@@ -110,8 +106,7 @@ namespace Microsoft.SPOT.Automation.System.Common
                             // not already there and logs the ping that follows.
                             if ((!string.Equals("tinybooter", ping)) && (count++ < 10))
                             {
-                                Type mfDevice = m_mfDeviceType;
-                                MethodInfo connectToTinyBootMethod = mfDevice.GetMethod("ConnectToTinyBooter");
+                                MethodInfo connectToTinyBootMethod = m_mfDeviceType.GetMethod("ConnectToTinyBooter");
                                 connectToTinyBootMethod.Invoke(m_mfDevice, null);
                                 ping = PingDevice().ToString();
                                 LogUtil.WriteInformation(LogFactory.GetLog("Deploy Image to Device"), "Ping Device Response after attempting a connect to tinybooter: " + ping);
@@ -255,7 +250,7 @@ namespace Microsoft.SPOT.Automation.System.Common
                 {
                     // Dispose of the device
                     MethodInfo dispose = m_mfDeviceType.GetMethod("Dispose");
-                    object o = dispose.Invoke(m_mfDevice, new Object[] { });
+                    dispose.Invoke(m_mfDevice, new Object[] { });
                 }
             }
             catch (Exception e)
@@ -505,7 +500,7 @@ namespace Microsoft.SPOT.Automation.System.Common
         {
             // Reboot the device
             MethodInfo reboot = t.GetMethod("Reboot");
-            object o = reboot.Invoke(mfDevice, new object[] { true });
+            reboot.Invoke(mfDevice, new object[] { true });
             Thread.Sleep(60000);
 
             return reboot;

@@ -104,11 +104,9 @@ namespace Microsoft.SPOT.Automation.System.Common
             // RunTests with no parameters, and the break makes sure it is invoked once. If no such
             // method exists, no tests run, and the results read back are whatever TestSystem
             // holds.
-            MethodInfo runTestsMethodInfo;
             // Call runTests() from testSystem. 
-            foreach (MethodInfo m in m_testSystemType.GetMethods())
+            foreach (MethodInfo runTestsMethodInfo in m_testSystemType.GetMethods())
             {
-                runTestsMethodInfo = (MethodInfo)m;
                 if (runTestsMethodInfo.Name == "RunTests" && runTestsMethodInfo.GetParameters().Length == 0)
                 {
                     // Run the tests now
@@ -311,10 +309,9 @@ namespace Microsoft.SPOT.Automation.System.Common
             //because this is another copy of the same assembly,
             //we get confused. Hence, go the long way, with 
             //_executingAssembly and the that --> find the type
-            object resultListObject = m_testSystemType.GetProperty("TestResultList").GetValue(m_oRunTest, null);
             // The cast fails with InvalidCastException if TestResultList is not an ArrayList, and
             // a null list throws on Count.
-            ArrayList resultList = (ArrayList)resultListObject;
+            ArrayList resultList = (ArrayList)m_testSystemType.GetProperty("TestResultList").GetValue(m_oRunTest, null);
             
             for (int i = 0; i < resultList.Count; i++)
             {
@@ -340,7 +337,7 @@ namespace Microsoft.SPOT.Automation.System.Common
                             module_ExeLocation = prop.GetValue(resultItem, null).ToString();
                             break;
                         case "Result":
-                            uResult = prop.GetValue(resultItem, null).ToString();;
+                            uResult = prop.GetValue(resultItem, null).ToString();
                             break;
                         case "LogFile":
                             // here is our chance to have "target" info, our captured retail dbg stream
