@@ -32,7 +32,7 @@ namespace Microsoft.SPOT.Automation.System.Common
             MFPowerController.Reset();
 
             // install image on hardware
-            String imagePath = "imxs";
+            String devicePrefix = "imxs";
             String deviceName = "MFLab-FreescaleDevice";
             String imageDrop = eventArgs.DropRoot.FullName;
 
@@ -41,14 +41,14 @@ namespace Microsoft.SPOT.Automation.System.Common
             string imageName = Path.Combine(imageDrop, "ARM", "RVDS3.1", "LE", "FLASH", "debug", "iMXS_net", "bin", "tinyclr.hex");
 
             // InstallImage returns the device name used from here on, replacing the default; the
-            // same imagePath value is passed to both install calls.
-            deviceName = InstallUtility.InstallImage(imageName, "usb", imagePath, deviceName, false, SetupAutomationRunMachine.ProductVersion);
+            // same devicePrefix value is passed to both install calls.
+            deviceName = InstallUtility.InstallImage(imageName, "usb", devicePrefix, deviceName, false, SetupAutomationRunMachine.ProductVersion);
 
             // update log
             LogUtil.WriteInformation(LogFactory.GetLog("Automation Machine Setup"), "Installed the image on the device from " + imageName);
 
             // install files on hardware and run tests, using the maindrop as a unique identifier for the files
-            InstallUtility.PrepAndRunTests(imagePath, "USB", deviceName, runMachine, eventArgs, false);
+            InstallUtility.PrepAndRunTests(devicePrefix, "USB", deviceName, runMachine, eventArgs, false);
 
             try
             {

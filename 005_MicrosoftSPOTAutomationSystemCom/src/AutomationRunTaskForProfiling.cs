@@ -24,20 +24,20 @@ namespace Microsoft.SPOT.Automation.System.Common
                 return false;
 
             MFPowerController.Reset();
-            string imageType = "imxs";
-            string prodName = "MFLab-ProfilerRun";
+            string devicePrefix = "imxs";
+            string deviceName = "MFLab-ProfilerRun";
 
             // The image path is the drop root, then the branch, then a fixed instrumented build
             // output path.
             string hexOutputPath = Path.Combine(buildEventArgs.DropRoot.FullName, buildEventArgs.Branch, "BuildOutput", "ARM", "RVDS3.1", "LE", "FLASH", "instrumented", "iMXS_net", "bin", "tinyclr.hex");
             // The true argument marks a profiler run, which skips the hex file check and tolerates
-            // a failed dat deployment. The returned device name replaces prodName for the test
+            // a failed dat deployment. The returned device name replaces deviceName for the test
             // run.
-            prodName = InstallUtility.InstallImage(hexOutputPath, "usb", imageType, prodName, true,
+            deviceName = InstallUtility.InstallImage(hexOutputPath, "usb", devicePrefix, deviceName, true,
                 SetupAutomationRunMachine.ProductVersion);
 
             LogUtil.WriteInformation(LogFactory.GetLog("Automation Machine Setup"), "Installed the image on the device from " + hexOutputPath);
-            InstallUtility.PrepAndRunTests(imageType, "USB", prodName, setupAutomationRunMachine, buildEventArgs, true);
+            InstallUtility.PrepAndRunTests(devicePrefix, "USB", deviceName, setupAutomationRunMachine, buildEventArgs, true);
 
             //Fire completion event
             try

@@ -22,15 +22,15 @@ namespace Microsoft.SPOT.Automation.System.Common
                 return false;
             }
 
-            String transport = "at91sam9261_ek";
+            String devicePrefix = "at91sam9261_ek";
             String device = "a7e70ea2";
             String pathToImage = Path.Combine(buildArgs.DropRoot.FullName, "ARM", "RVDS3.1", "LE", "FLASH", "debug", "SAM9261_EK", "bin", "tinyclr.hex");
             // install the SAM9261 image from the build drop
-            device = InstallUtility.InstallImage(pathToImage, "usb", transport, device, false, SetupAutomationRunMachine.ProductVersion);
+            device = InstallUtility.InstallImage(pathToImage, "usb", devicePrefix, device, false, SetupAutomationRunMachine.ProductVersion);
 
             LogUtil.WriteInformation(LogFactory.GetLog("Automation Machine Setup"), "Installed the image on the device from " + pathToImage);
 
-            InstallUtility.PrepAndRunTests(transport, "USB", device, setupAutomationMachine, buildArgs, false);
+            InstallUtility.PrepAndRunTests(devicePrefix, "USB", device, setupAutomationMachine, buildArgs, false);
             
 
             //Send event indicating we have finished the AutomationRun

@@ -50,9 +50,9 @@ namespace Microsoft.SPOT.Automation.System.Common
             // Only a result of exactly "PASS", ignoring case, is shown in green (#009900), and
             // everything else in red (#990000). For example, "TestPass" becomes "TESTPASS", which
             // does not equal "PASS", so it is shown in red.
-            string passtext = Result.ToUpper() == "PASS" ? "#009900" : "#990000";
+            string resultColor = Result.ToUpper() == "PASS" ? "#009900" : "#990000";
 
-            string ret = string.Format(Format, Platform, Memory, Flavor, Environment, FullName, passtext, Result.ToUpper());
+            string ret = string.Format(Format, Platform, Memory, Flavor, Environment, FullName, resultColor, Result.ToUpper());
 
             return ret;
         }

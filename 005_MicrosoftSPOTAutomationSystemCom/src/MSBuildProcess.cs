@@ -134,10 +134,10 @@ namespace Microsoft.SPOT.Automation.System.Common
 
         public int Build()
         {
-            string libPath = "";
+            string compilerEnvironment = "";
             if (m_TargetVS != null)
             {
-                libPath = string.Format("\"{0}\"&&", (m_TargetVS == "2010") ? 
+                compilerEnvironment = string.Format("\"{0}\"&&", (m_TargetVS == "2010") ? 
                     ProjectLoader.MainProject.GetEvaluatedProperty("VCVarsAllBat2010") : (m_TargetVS == "2008") ? 
                     ProjectLoader.MainProject.GetEvaluatedProperty("VCVarsAllBat2008") : 
                     ProjectLoader.MainProject.GetEvaluatedProperty("VCVarsAllBat"));
@@ -152,7 +152,7 @@ namespace Microsoft.SPOT.Automation.System.Common
             // With "&", the call runs after setenv in the same cmd session, so it sees the
             // environment setenv set, whatever setenv returned. No other path is quoted, so none
             // may contain spaces.
-            String arg = String.Format("/c {0}{1}&call {2} /nologo {3}", libPath, Path.Combine(cmdDir, "setenv.cmd"), ProjectLoader.EnginePath, m_Project);
+            String arg = String.Format("/c {0}{1}&call {2} /nologo {3}", compilerEnvironment, Path.Combine(cmdDir, "setenv.cmd"), ProjectLoader.EnginePath, m_Project);
 
             foreach (KeyValuePair<String, String> property in m_Properties)
             {

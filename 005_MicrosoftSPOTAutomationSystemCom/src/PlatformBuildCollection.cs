@@ -59,15 +59,15 @@ namespace Microsoft.SPOT.Automation.System.Common
 
             int idx = 0;
 
-            foreach (PlatformBuild m_Build in m_Builds)
+            foreach (PlatformBuild build in m_Builds)
             {
-                m_Build.Build(locations);
+                build.Build(locations);
                 // Results is only set by Build, so it must be read after Build; slots fill in list
                 // order.
-                m_Collection.Builds[idx++] = m_Build.Results.GetBuildInfo();
+                m_Collection.Builds[idx++] = build.Results.GetBuildInfo();
                 // Timeout counts as a failure just like Fail, since only Pass counts toward
                 // PassCount.
-                if (!m_Build.Results.Result.Equals("Pass"))
+                if (!build.Results.Result.Equals("Pass"))
                 {
                     m_Collection.Result = BuildResult.Errors;
                     buildLogger.Result = Results.Fail;
@@ -110,9 +110,9 @@ namespace Microsoft.SPOT.Automation.System.Common
             writer.WriteLine("<table border=\"2\" style=\"width: 580px\">");
             writer.WriteLine("<tr><strong><td style=\"width: 220px\">Platform</td><td style=\"width: 150px\">Memory</td><td style=\"width: 150px\">Flavor</td><td style=\"width: 150px\">Environment</td><td style=\"width: 130px\">Result</td></strong></tr>");
 
-            foreach (PlatformBuild m_Build in m_Builds)
+            foreach (PlatformBuild build in m_Builds)
             {
-                writer.Write(m_Build.HTMLResult);
+                writer.Write(build.HTMLResult);
             }
             writer.WriteLine("</table></span></body></html>");
 
