@@ -19,9 +19,9 @@ namespace Microsoft.SPOT.Test.Server.UserLib
         /// </summary>
         public string password = "password";
 
-        public long puid = (long) 0;
-        public long puidHigh = (long) 0;
-        public long puidLow = (long) 0;
+        public long puid = 0;
+        public long puidHigh = 0;
+        public long puidLow = 0;
         public bool isVirtual = false;
         public string VirtualPassportQueryString;
         public PassportProperty passportProperty;
